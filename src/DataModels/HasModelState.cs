@@ -1,0 +1,14 @@
+namespace Alnotor.RFID.KIZ.WPF.DataModels
+{
+    /// <summary>
+    /// Null has its own value, 3, rather than being a nullable enum, so it can be stored and
+    /// compared like the others.
+    /// </summary>
+    public enum HasModelState
+    {
+        No = 0,
+        YesWithoutGTIN = 1,
+        YesWithGTIN = 2,
+        Null = 3
+    }
+}

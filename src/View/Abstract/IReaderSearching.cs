@@ -1,0 +1,14 @@
+using System.IO.Ports;
+using System.Waf.Applications;
+using System.Windows.Threading;
+
+namespace Alnotor.RFID.KIZ.WPF.View.Abstract
+{
+    public interface IReaderSearching : IDialogView
+    {
+        /// <summary>
+        /// Dispatcher for marshalling search progress to the view.
+        /// </summary>
+        Dispatcher Dispatcher { get; }
+    }
+}
