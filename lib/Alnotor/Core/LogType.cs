@@ -1,0 +1,12 @@
+namespace Alnotor.Core
+{
+    /// <summary>
+    /// Уровень записи журнала; по нему Alnotor.Log.Initialize отсекает лишнее.
+    /// </summary>
+    public enum LogType
+    {
+        Debug,
+        Info,
+        Error,
+    }
+}

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+
+namespace Alnotor.WPF.Collections
+{
+    /// <summary>
+    /// Представление коллекции (фильтр, сортировка) с перечислением элементов типа T.
+    /// </summary>
+    public interface IListCollectionView<T> : ICollectionView, IEnumerable<T>
+    {
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Windows.Data;
+
+namespace Alnotor.WPF.Collections
+{
+    public static class ListCollectionViewFactory
+    {
+        /// <summary>
+        /// Представление коллекции с фильтром. Создавать в потоке интерфейса.
+        /// </summary>
+        public static IListCollectionView<T> GetInstance<T>(ISyncCollection<T> source, Predicate<object> filter) where T : class
+        {
+            return new TypedListCollectionView<T>((IList)source) { Filter = filter };
+        }
+
+        class TypedListCollectionView<T> : ListCollectionView, IListCollectionView<T>
+        {
+            public TypedListCollectionView(IList list)
+                : base(list)
+            {
+            }
+
+            /// <summary>
+            /// Элементы, прошедшие фильтр, в порядке представления.
+            /// </summary>
+            IEnumerator<T> IEnumerable<T>.GetEnumerator()
+            {
+                var items = GetEnumerator();
+                while (items.MoveNext())
+                    yield return (T)items.Current;
+            }
+        }
+    }
+}
