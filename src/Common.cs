@@ -19,7 +19,7 @@ namespace Alnotor.RFID.KIZ.WPF
     /// </summary>
     public enum TypeShowKiz
     {
-        [Description("Все")] All,
+        [Description("Все")] AtStore,
         [Description("Свободные")] Unmarked,
         [Description("В наличии")] Exist,
         [Description("Выбывшие")] Out,

@@ -22,5 +22,13 @@ namespace Alnotor
         {
             return value != null && part != null && value.IndexOf(part, StringComparison.OrdinalIgnoreCase) >= 0;
         }
+
+        /// <summary>
+        /// Содержит ли строка часть при заданном сравнении.
+        /// </summary>
+        public static bool Contains(this string value, string part, StringComparison comparison)
+        {
+            return value.IndexOf(part, comparison) >= 0;
+        }
     }
 }

@@ -3,7 +3,6 @@ using Alnotor.RFID.KIZ.WPF.Helpers;
 using Alnotor.RFID.KIZ.WPF.Properties;
 using Alnotor.RFID.KIZ.WPF.Services;
 using Alnotor.RFID.KIZ.WPF.ViewModel;
-using Alnotor.WPF.Services;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Printing;
 using System;

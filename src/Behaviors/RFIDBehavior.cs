@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interactivity;
+using Ninject;
 
 namespace Alnotor.RFID.KIZ.WPF.Behaviors
 {

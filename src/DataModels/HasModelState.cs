@@ -9,6 +9,9 @@ namespace Alnotor.RFID.KIZ.WPF.DataModels
         No = 0,
         YesWithoutGTIN = 1,
         YesWithGTIN = 2,
-        Null = 3
+        Null = 3,
+        // The same states under the names DressModelDataModel gives them.
+        Yes = YesWithoutGTIN,
+        YesNotActive = YesWithGTIN
     }
 }

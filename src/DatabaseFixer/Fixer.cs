@@ -107,7 +107,7 @@ namespace Alnotor.RFID.KIZ.WPF.DatabaseFixer
         /// <summary>
         /// Sends the message to the progress callback and also writes it to the debug log.
         /// </summary>
-        public static void Log(Action<int, string> setPercents, string info, int percent)
+        public static void Log(Action<int, string> setPercents, string info, int percent = -1)
         {
             setPercents.Invoke(percent, info);
             KIZApp.Instance.Log.Write(info, LogType.Debug);

@@ -109,7 +109,7 @@ namespace Alnotor.RFID.KIZ.WPF.Helpers
         /// "длинный" under SignSizeEnum. For SignSizeEnum no match gives Default; for any other
         /// enum no match gives null.
         /// </summary>
-        public static object Parse<T>(string description)
+        public static object Parse<T>(this string description)
            where T : struct
         {
             object result = Enum.GetValues(typeof(T)).Cast<Enum>().FirstOrDefault(x => !string.IsNullOrEmpty(GetDescription(x)) &&

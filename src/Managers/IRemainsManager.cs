@@ -12,7 +12,7 @@ namespace Alnotor.RFID.KIZ.WPF.Managers
         /// It saves right away unless saveAfter is false, which lets a caller group several
         /// additions before one save.
         /// </summary>
-        void AddToRemains(DressModel model, int count, Store store, KIZEntity kiz = null, bool saveAfter = true,
+        void AddToRemains(DressModel model, int count, Store store = null, KIZEntity kiz = null, bool saveAfter = true,
             string description = "");
 
         void DoMovement(RemainMovement movement);

@@ -17,7 +17,6 @@ using Alnotor.RFID.KIZ.DB;
 using Alnotor.RFID.KIZ.DB.Abstract;
 using Alnotor.RFID.KIZ.DB.KIZ;
 using Alnotor.RFID.KIZ.DB.LogTracker;
-using Alnotor.RFID.KIZ.DB.Marking;
 using Alnotor.RFID.KIZ.DB.Moves;
 using Alnotor.RFID.KIZ.DB.MoveCommits;
 using Alnotor.RFID.KIZ.DB.Sales;

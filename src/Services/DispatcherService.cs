@@ -46,7 +46,7 @@ namespace Alnotor.RFID.KIZ.WPF.Services
                 InvokeSilent(action);
 
             },
-            allowCancel: true);
+            canClose: true);
         }
 
         /// <summary>

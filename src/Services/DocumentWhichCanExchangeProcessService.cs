@@ -9,7 +9,6 @@ using Alnotor.RFID.KIZ.IO;
 using Alnotor.RFID.KIZ.WPF.Helpers;
 using Alnotor.Warehouse;
 using Alnotor.RFID.KIZ.DB.MoveCommits;
-using Alnotor.WPF;
 using System.IO;
 
 namespace Alnotor.RFID.KIZ.WPF.Services {
@@ -117,7 +116,7 @@ namespace Alnotor.RFID.KIZ.WPF.Services {
         }
 
         public void ExchangeWithGISM() {
-            _waitingService.Begin("Обмен с системой \"Маркировка\"", "Пожалуйста, подождите. Выполняется обмен с системой \"Маркировка\"", interactive: true);
+            _waitingService.Begin("Обмен с системой \"Маркировка\"", "Пожалуйста, подождите. Выполняется обмен с системой \"Маркировка\"", canClose: true);
             // The wait indicator is closed only from the callback that ManualExchange receives; if
             // that callback never runs, it stays open.
             _markingExchangeService.ManualExchange(() => 

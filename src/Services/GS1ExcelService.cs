@@ -341,7 +341,7 @@ namespace Alnotor.RFID.KIZ.WPF.Services
             if (dressModel == null || dressModel.DressModelTemplate == null)
             {
                 //поискать шаблон
-                myTemplate = ModelsHelper.SearchDressModelTemplate(_database, rowSheet);
+                myTemplate = Helpers.ModelsHelper.SearchDressModelTemplate(_database, rowSheet);
                 if (myTemplate == null)
                 {
                     //если не нашли его, то надо создать.
@@ -410,7 +410,7 @@ namespace Alnotor.RFID.KIZ.WPF.Services
 
                 // Column 4 is read here, and it is checked against the "AlnotorID=" prefix that
                 // export writes.
-                string labelID = Common.GetString(rowData, 4);
+                string labelID = View.Import.Common.GetString(rowData, 4);
 
                 if (labelID != null && labelID.StartsWith("AlnotorID="))
                 {
@@ -449,7 +449,7 @@ namespace Alnotor.RFID.KIZ.WPF.Services
                     return result;
             }
             
-            string processResult = Common.GetString(rowData, Common.COLUMN_PROCESS_RESULT);
+            string processResult = View.Import.Common.GetString(rowData, View.Import.Common.COLUMN_PROCESS_RESULT);
             if (!String.IsNullOrEmpty(processResult)
                 && processResult.StartsWith("Такая упаковка уже есть:"))
                 {

@@ -285,7 +285,7 @@ namespace Alnotor.RFID.KIZ.WPF.Services
                 // list of the same length but with different names is kept as it is.
                 if (rowSheet.OtherFurs.Count > 0 && dressModel.OtherFurs.Count() != rowSheet.OtherFurs.Count)
                 {
-                    dressModel.OtherFurs = rowSheet.OtherFurs.Select(x => new HardTypes.FixedItem() { Name = x.Name }).ToList();
+                    dressModel.OtherFurs = rowSheet.OtherFurs.Select(x => new DB.HardTypes.FixedItem() { Name = x.Name }).ToList();
                 }
 
                 if (!string.IsNullOrEmpty(rowSheet.GTIN_13) && dressModel.GTIN != rowSheet.GTIN_13)
@@ -318,7 +318,7 @@ namespace Alnotor.RFID.KIZ.WPF.Services
             // A newly built template is added to the database and attached to the existing model.
             if (dressModel == null || dressModel.DressModelTemplate == null)
             {
-                result = ModelsHelper.SearchDressModelTemplate(_database, rowSheet);
+                result = Helpers.ModelsHelper.SearchDressModelTemplate(_database, rowSheet);
 
                 if (result == null)
                 {
@@ -715,7 +715,7 @@ namespace Alnotor.RFID.KIZ.WPF.Services
         /// </summary>
         /// <param name="listOthers"></param>
         /// <returns></returns>
-        private string GetFurType(IEnumerable<HardTypes.FixedItem> listOthers)
+        private string GetFurType(IEnumerable<DB.HardTypes.FixedItem> listOthers)
         {
             StringBuilder sb = new StringBuilder();
             if (listOthers != null)

@@ -113,7 +113,7 @@ namespace Alnotor.RFID.KIZ.WPF.Services
         /// Saves what is valid and rejects the invalid changes. The flags decide whether rejections
         /// are logged and whether an exception is thrown.
         /// </summary>
-        bool SaveChangeAndRejectInvalidChanges(bool logRejecting, bool throwExceptionForInvalidChanges);
+        bool SaveChangeAndRejectInvalidChanges(bool logRejecting = true, bool throwExceptionForInvalidChanges = false);
         /// <summary>
         /// Returns false and fills invalidResults with the validation failures instead of throwing.
         /// </summary>

@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
 using Alnotor.Core;
-using Alnotor.Core.Log;
 using Alnotor.Warehouse;
 using Alnotor.Core.Helpers;
-using Alnotor.WPF.Log;
 using Alnotor.RFID.KIZ.DB;
 
 namespace Alnotor.RFID.KIZ.WPF.Services

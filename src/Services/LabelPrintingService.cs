@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using Alnotor.LabelsPrinting;
 
 using Alnotor.Reporting;
-using Alnotor.RFID.KIZ.WPF.ViewModels;
 using Alnotor.RFID.KIZ.DB;
 
 namespace Alnotor.RFID.KIZ.WPF.Services

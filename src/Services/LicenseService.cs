@@ -12,20 +12,18 @@ using Alnotor.Infrastructure;
 using Alnotor.Licensing;
 
 using Alnotor.Core;
-using Alnotor.Core.Typed.UnionData;
-using Alnotor.Core.Typed.UnionData.Protobuf;
-using Alnotor.Core.WebSockets;
 using Alnotor.RFID;
 
 namespace Alnotor.RFID.KIZ.WPF.Services
 {
-   interface ILicenseService
+   public interface ILicenseService
    {
       /// <summary>
       /// Лицензия на основное приложение
       /// </summary>
       bool IsLicensed { get; }
       bool IsFullLicensed { get; }
+      string FullId { get; }
       bool IsSomethingDemo { get; }
 
       bool IsReaderSetted { get; }
@@ -466,7 +464,7 @@ KIZ-6AF49F6A72B61AAFF0E0F77F35FE2E13-4620026979997
 
             // The flag is reset before each attempt, so any early return leaves it false.
             rfidDeviceIdOttained = false;
-            var reader = _rfidService.GetReader(isRunInBackground: true);
+            var reader = _rfidService.GetReader(silent: true);
             if (reader == null)
                return "Считыватель не найден";
             try

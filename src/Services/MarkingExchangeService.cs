@@ -20,7 +20,6 @@ using Alnotor.RFID.KIZ.DB.Helpers;
 using Alnotor.RFID.KIZ.IO;
 using Alnotor.RFID.KIZ.IO.Helpers;
 using Alnotor.RFID.KIZ.IO.Markirovka;
-using Alnotor.RFID.KIZ.WPF.Dialogues;
 using Alnotor.RFID.KIZ.WPF.Helpers;
 using Alnotor.RFID.KIZ.WPF.Resources;
 using Ninject;

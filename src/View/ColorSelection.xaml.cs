@@ -6,6 +6,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Alnotor.RFID.KIZ.WPF.Helpers;
+using Alnotor.RFID.KIZ.WPF.View.Abstract;
 using Alnotor.RFID.KIZ.WPF.ViewModel;
 using Alnotor.RFID.KIZ.WPF.ViewModel.Abstract;
 
@@ -14,11 +16,16 @@ namespace Alnotor.RFID.KIZ.WPF.View
     /// <summary>
     /// Логика взаимодействия для ColorSelection.xaml
     /// </summary>
-    public partial class ColorSelection : Window, System.ComponentModel.INotifyPropertyChanged
+    public partial class ColorSelection : Window, System.ComponentModel.INotifyPropertyChanged, IGetColor
     {
         public ColorSelection()
         {
             InitializeComponent();
+        }
+
+        public bool? ShowDialog(object owner)
+        {
+            return DialogHelper.ShowDialog(this, owner);
         }
 
         #region INotifyPropertyChanged Members

@@ -20,10 +20,9 @@ namespace Alnotor.RFID.KIZ.WPF.View
 
         private void Add_Click(object sender, RoutedEventArgs e)
         {
-            var w = new CreateDressModelTemplate();
             // ShowDialog blocks until the window closes, so the refresh below sees a newly saved
             // template.
-            w.ShowDialog();
+            ViewModelLocator.Instance.CreateDressModelTemplate.ShowDialog(Window.GetWindow(this), null);
             grid.RefreshData();
         }
     }

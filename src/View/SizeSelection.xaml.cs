@@ -7,6 +7,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Alnotor.RFID.KIZ.WPF.Helpers;
+using Alnotor.RFID.KIZ.WPF.View.Abstract;
 using Alnotor.RFID.KIZ.WPF.ViewModel;
 using Alnotor.RFID.KIZ.WPF.ViewModel.Abstract;
 
@@ -15,11 +17,16 @@ namespace Alnotor.RFID.KIZ.WPF.View
     /// <summary>
     /// Логика взаимодействия для SizeSelection.xaml
     /// </summary>
-    public partial class SizeSelection : Window, System.ComponentModel.INotifyPropertyChanged
+    public partial class SizeSelection : Window, System.ComponentModel.INotifyPropertyChanged, IGetSize
     {
         public SizeSelection()
         {
             InitializeComponent();
+        }
+
+        public bool? ShowDialog(object owner)
+        {
+            return DialogHelper.ShowDialog(this, owner);
         }
 
         #region INotifyPropertyChanged Members

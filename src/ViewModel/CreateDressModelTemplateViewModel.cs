@@ -4,10 +4,8 @@ using System.IO;
 using System.Linq;
 using Alnotor.Core;
 using Alnotor.RFID.KIZ.DB;
-using Alnotor.RFID.KIZ.WPF.Applications;
 using Alnotor.RFID.KIZ.WPF.DataModels;
 using Alnotor.RFID.KIZ.WPF.Helpers;
-using Alnotor.RFID.KIZ.WPF.Interfaces;
 using Alnotor.RFID.KIZ.WPF.Managers;
 using Alnotor.RFID.KIZ.WPF.Services;
 using Alnotor.RFID.KIZ.WPF.View;
@@ -1175,7 +1173,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
 			return _editModel;
 		}
 
-		internal void ShowDialog(object view, DressModelTemplate dressModelTemplate, Action<DressModelTemplate> selectAfter)
+		internal void ShowDialog(object view, DressModelTemplate dressModelTemplate, Action<DressModelTemplate> selectAfter = null)
 		{
 			_selectAfter = selectAfter;
 			IsDialog = true;

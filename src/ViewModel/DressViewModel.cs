@@ -40,8 +40,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
                         {
                             // Opens a modal editor on the same template object, so changes made in
                             // the window apply to the entity the list shows.
-                            View.CreateDressModelTemplate window = new View.CreateDressModelTemplate(DressModelTemplate);
-                            window.ShowDialog();
+                            ViewModelLocator.Instance.CreateDressModelTemplate.ShowDialog(null, DressModelTemplate);
                         }
                     }));
             }

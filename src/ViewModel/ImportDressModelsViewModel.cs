@@ -19,7 +19,6 @@ using Alnotor.RFID.KIZ.WPF.View;
 using Alnotor.RFID.KIZ.DB;
 using Alnotor.RFID.KIZ.WPF.Helpers;
 using Alnotor.RFID.KIZ.WPF.Managers;
-using Alnotor.RFID.KIZ.WPF.Repositories;
 using Alnotor.RFID.KIZ.WPF.Services;
 using Alnotor.RFID.KIZ.WPF.View.Abstract;
 using Application = System.Windows.Application;
@@ -303,7 +302,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
 
         private DressModelTemplate GetDressModelTemplate(SheetRow rowSheet)
         {
-            return ModelsHelper.SearchDressModelTemplate(_database, rowSheet);
+            return Helpers.ModelsHelper.SearchDressModelTemplate(_database, rowSheet);
         }
 
         private void ImportWorkbookThread(object objParam)
@@ -502,7 +501,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
                                 {
                                     // The model's fur list is replaced by new items built from the
                                     // row's fur names. This happens only when the counts differ.
-                                    dressModel.OtherFurs = rowSheet.OtherFurs.Select(x => new HardTypes.FixedItem { Name = x.Name }).ToList();
+                                    dressModel.OtherFurs = rowSheet.OtherFurs.Select(x => new DB.HardTypes.FixedItem { Name = x.Name }).ToList();
                                 }
 
                                 if (!UpdateExisted)
@@ -716,7 +715,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
             }
         }
 
-        internal void ShowTrainDialog(GS1ExchangeTask task, bool updateExisted)
+        internal void ShowTrainDialog(GS1ExchangeTask task, bool updateExisted = false)
         {
             try
             {

@@ -589,7 +589,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
         /// </summary>
         private void WholesaleRange()
         {
-            Store store;
+            DB.Store store;
             List<KIZEntity> kizList;            
             if (TryGetKizListForDoc(out store, out kizList, "Продажа оптом"))
             {
@@ -599,7 +599,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
 
         private void RetailRange()
         {
-            Store store;
+            DB.Store store;
             List<KIZEntity> kizList;
             if (TryGetKizListForDoc(out store, out kizList, "Продажа в розницу"))
             {
@@ -607,7 +607,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
             }
         }
 
-        private bool TryGetKizListForDoc(out Store store, out List<KIZEntity> kizList, string msgHeader = "")
+        private bool TryGetKizListForDoc(out DB.Store store, out List<KIZEntity> kizList, string msgHeader = "")
         {
             store = null;
             kizList = GetKizList();

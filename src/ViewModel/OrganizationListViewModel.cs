@@ -179,7 +179,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
 		private void AddExecute()
 		{
 			var viewModel = ViewModelLocator.Instance.GetInstance<OrganizationViewModel>();
-			var result = viewModel.ShowDialog(this.ViewCore, new OrganizationDataModel());
+			viewModel.ShowDialog(this.ViewCore, new OrganizationDataModel());
 			// Refreshed whatever the dialog result is.
 			this.RaisePropertyChanged(() => this.List);
 		}
@@ -187,7 +187,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
 		private void EditExecute(OrganizationDataModel obj)
 		{
 			var viewModel = ViewModelLocator.Instance.GetInstance<OrganizationViewModel>();
-			var result = viewModel.ShowDialog(this.ViewCore, obj);
+			viewModel.ShowDialog(this.ViewCore, obj);
 		}
 
 		private IEnumerable<OrganizationDataModel> GetList()

@@ -119,6 +119,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
             EditPrintSettingsCommand = new RelayCommand(EditPrintSettings);
 
             SetNewCertificatMarkirovkaCommand = new RelayCommand(SetNewCertificatMarkirovka);
+            ReloadMobileSmartsInstanceCommand = new RelayCommand(ReloadMobileSmartsInstance);
             _verifyService = verifyService;
             _notifyService = notifyService;
             _database = database;

@@ -71,6 +71,8 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
             Bind<IRfidService>().To<RfidService>().InSingletonScope();
             Bind<ILicenseService>().To<LicenseService>().InSingletonScope();
             Bind<IExportService>().To<IO.ExportService>().InSingletonScope();
+            // The addresses of the exchange services are read from the settings of the profile.
+            Bind<IExchangeSettings>().ToMethod(x => KIZSettings.Instance);
             Bind<IShowContentService>().To<ShowContentService>().InSingletonScope();
             Bind<IGs1LowLevelInteractionService>().To<GS1IOLowLevelInteractionService>().InSingletonScope();
             // Binding two interfaces to one singleton gives one shared object, so the instance
@@ -184,7 +186,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
             
             
             //View
-            Bind<IWarehouse>().To<Warehouse>();
+            Bind<IWarehouse>().To<View.Warehouse>();
             // Singleton views keep one window or control instance for the life of the application.
             // The other views are created anew on each resolve.
             Bind<ISalesView>().To<SalesMainView>().InSingletonScope();
@@ -197,9 +199,9 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
             Bind<IShellView>().ToMethod(x => Application.Current.MainWindow as MainWindow);
             Bind<ILeftMenuFavoriteView>().To<LeftMenuFavoriteFavoriteView>();
             Bind<ISummaryView>().To<SummaryView>();
-            Bind<ISalesReestrView>().To<SalesReestr>();
+            Bind<ISalesReestrView>().To<SalesReestrView>();
             Bind<INewSalesDocument>().To<NewSalesDocumentView>();
-            Bind<ITodaysTransactionView>().To<TodaysTransactionsView>();
+            Bind<ITodaysTransactionView>().To<TodaysTransactionView>();
             Bind<IFixerView>().To<FixerView>();
             Bind<IStoreList>().To<StoreListView>();
             Bind<IStoreMovementListView>().To<StoreMovementListView>();
@@ -221,8 +223,8 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
             Bind<IAddToWarehouse>().To<AddToWarehouse>();
             Bind<ICreateDressModelTemplate>().To<CreateDressModelTemplate>();
             Bind<IGetSpecificModelFromTemplate>().To<GetSpecificModelFromTemplate>();
-            Bind<IGetSize>().To<GetSize>();
-            Bind<IGetColor>().To<GetColor>();
+            Bind<IGetSize>().To<SizeSelection>();
+            Bind<IGetColor>().To<ColorSelection>();
             Bind<IGetObject>().To<GetObject>();
             Bind<IAddNewEntity>().To<AddNewEntity>();
             Bind<IMarking>().To<View.Dialogs.Marking>();

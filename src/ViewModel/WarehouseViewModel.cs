@@ -11,7 +11,6 @@ using Alnotor.RFID.KIZ.DB;
 using Alnotor.RFID.KIZ.DB.HardTypes;
 using Alnotor.RFID.KIZ.WPF.Controls;
 using Alnotor.RFID.KIZ.WPF.DataModels;
-using Alnotor.RFID.KIZ.WPF.DataModels.Helpers;
 using Alnotor.RFID.KIZ.WPF.DataModels.KIZ;
 using Alnotor.RFID.KIZ.WPF.Helpers;
 using Alnotor.RFID.KIZ.WPF.Managers;

@@ -3,7 +3,6 @@ using Alnotor.Core;
 using Alnotor.RFID.KIZ.DB;
 using Alnotor.RFID.KIZ.DB.KIZ;
 using Alnotor.RFID.KIZ.WPF.Properties;
-using Alnotor.RFID.KIZ.WPF.Validation;
  using Alnotor.RFID.KIZ.WPF.ViewModel;
 using System.Waf.Applications;
 using System.Linq.Expressions;

@@ -20,12 +20,12 @@ namespace Alnotor.RFID.KIZ.WPF.DataModels.Moves
         ///     Принят частично
         /// </summary>
         [Description("Принят частично")]
-        PART_CLOSED = 2,
+        PARTIALLY = 2,
 
         /// <summary>
         ///     Закрыт
         /// </summary>
         [Description("Закрыт")]
-        CLOSED = 3
+        DONE = 3
     }
 }

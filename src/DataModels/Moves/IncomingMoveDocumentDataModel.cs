@@ -4,7 +4,6 @@ using System;
 
 using Alnotor.RFID.KIZ.DB;
 
-using Alnotor.RFID.KIZ.WPF.Models.Moves;
 using System.Waf.Applications;
 using Alnotor.RFID.KIZ.DB.MoveCommits;
 using Alnotor.RFID.KIZ.WPF.Services;

@@ -10,7 +10,6 @@ using Alnotor.RFID.KIZ.DB.KIZ;
 using Alnotor.RFID.KIZ.DB.Moves;
 using Alnotor.RFID.KIZ.WPF.Managers;
 using Alnotor.RFID.KIZ.WPF.Properties;
-using Alnotor.RFID.KIZ.WPF.Validation;
 using Alnotor.RFID.KIZ.WPF.ViewModel;
 
 namespace Alnotor.RFID.KIZ.WPF.DataModels.Moves

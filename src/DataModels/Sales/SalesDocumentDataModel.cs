@@ -15,6 +15,7 @@ using Alnotor.RFID.KIZ.WPF.ViewModel;
 
 namespace Alnotor.RFID.KIZ.WPF.DataModels.Sales
 {
+    using Store = Alnotor.RFID.KIZ.DB.Store;
     /// <summary>
     /// Editable wrapper over a SaleDocument with one SalePositionDataModel per line; lines removed
     /// from Positions become deletions on save.

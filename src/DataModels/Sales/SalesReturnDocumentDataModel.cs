@@ -5,7 +5,6 @@ using Alnotor.RFID.KIZ.DB;
 using Alnotor.RFID.KIZ.DB.Abstract;
 using Alnotor.RFID.KIZ.DB.Helpers;
 using Alnotor.RFID.KIZ.DB.KIZ;
-using Alnotor.RFID.KIZ.DB.MDLP;
 using Alnotor.RFID.KIZ.DB.Sales;
 using Alnotor.RFID.KIZ.DB.Sales.GISM;
 using Alnotor.RFID.KIZ.WPF.Helpers;
@@ -17,6 +16,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Waf.Applications;
 
 namespace Alnotor.RFID.KIZ.WPF.DataModels.Sales;
+using Store = Alnotor.RFID.KIZ.DB.Store;
 
 public class SalesReturnDocumentDataModel : DataModel
 {

@@ -6,7 +6,6 @@ using Alnotor.Core.Tests;
 using Alnotor.RFID.KIZ.DB;
 using Alnotor.RFID.KIZ.DB.HardTypes;
 using Alnotor.RFID.KIZ.DB.Helpers;
-using Alnotor.RFID.KIZ.WPF.Components;
 using Alnotor.RFID.KIZ.WPF.Properties;
 using Alnotor.RFID.KIZ.WPF.Services;
 using Alnotor.RFID.KIZ.WPF.View;

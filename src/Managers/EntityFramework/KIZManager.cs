@@ -180,7 +180,7 @@ namespace Alnotor.RFID.KIZ.WPF.Managers.EntityFramework {
             System.Collections.Generic.ICollection<KIZEntity> showedKIZCollection = null;
             // With ShowHided set, hidden codes are included; otherwise only the filtered set is
             // searched.
-            if(Core.ConfigBase<Settings.KIZSettings>.Instance.ShowHided) {
+            if(Core.ConfigBase<KIZSettings>.Instance.ShowHided) {
                 showedKIZCollection = _databaseManagerFactory.Database.KIZEntities;
             }
             else {

@@ -189,7 +189,7 @@ namespace Alnotor.RFID.KIZ.WPF.View.Controls
         private void ButtonBase_OnClick(object sender, RoutedEventArgs e)
         {
             var orgSelectViewModel = ViewModelLocator.Instance.GetInstance<OrganizationSelectViewModel>();
-            orgSelectViewModel.ShowDialog();
+            orgSelectViewModel.ShowDialog(null);
             if (orgSelectViewModel.SelectedOrg != null)
             {
                 SelectedValue = orgSelectViewModel.SelectedOrg;

@@ -13,7 +13,7 @@ namespace Alnotor.RFID.KIZ.WPF.View.Dialogs
   /// Extends IPrintableView with an owner-taking ShowDialog, so callers can both show and print the
   /// window through one interface.
   /// </summary>
-  public interface IDocsExchangeViewForGISM : IPrintableView
+  public interface IDocsExchangeViewForGISM : IPrintableView, IDialogView
   {
     bool? ShowDialog(Object owner);
   }

@@ -4,7 +4,6 @@
  */
 using Alnotor.RFID.KIZ.WPF.Helpers;
 using Alnotor.RFID.KIZ.WPF.View.Abstract;
-using Alnotor.RFID.KIZ.WPF.ViewModel.List;
 using System;
 using System.Windows;
 

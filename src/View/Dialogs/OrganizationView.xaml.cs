@@ -9,7 +9,6 @@ using System.Xml.Serialization;
 using Alnotor.RFID.KIZ.WPF.Helpers;
 using Alnotor.RFID.KIZ.WPF.Properties;
 using Alnotor.RFID.KIZ.WPF.View;
-using Alnotor.RFID.KIZ.WPF.ViewModel.List;
 using DevExpress.Xpf.Bars;
 using System.Windows.Input;
 using System.Text.RegularExpressions;

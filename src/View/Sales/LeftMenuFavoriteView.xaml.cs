@@ -1,14 +1,10 @@
 using Alnotor.RFID.KIZ.DB.Documents;
-using Alnotor.RFID.KIZ.WPF.Helpers.Abstract;
 using Alnotor.RFID.KIZ.WPF.Managers;
-using Alnotor.RFID.KIZ.WPF.Managers.Abstract;
 using Alnotor.RFID.KIZ.WPF.Properties;
 using Alnotor.RFID.KIZ.WPF.View.Abstract.Sales;
 using Alnotor.RFID.KIZ.WPF.ViewModel.Sales;
 using DevExpress.Xpf.Core;
 using Alnotor.RFID.KIZ.DB;
-using Alnotor.RFID.KIZ.WPF.Controls.Common;
-using Alnotor.WarehouseLogic.Exceptions;
 using Alnotor.Windows.Controls;
 
 namespace Alnotor.RFID.KIZ.WPF.View.Sales

@@ -2,21 +2,14 @@ using System.ComponentModel.Design;
 using System.Windows;
 using Alnotor.RFID.KIZ.DB;
 using Alnotor.RFID.KIZ.DB.Documents;
-using Alnotor.RFID.KIZ.IO.KonturMarket.DataTransfer.Response;
 using Alnotor.RFID.KIZ.WPF.DataModels.Sales;
 using Alnotor.RFID.KIZ.WPF.Managers;
-using Alnotor.RFID.KIZ.WPF.Managers.Abstract;
-using Alnotor.RFID.KIZ.WPF.Managers.Konturs;
 using Alnotor.RFID.KIZ.WPF.Properties;
 using Alnotor.RFID.KIZ.WPF.View.Abstract.Sales;
 using Alnotor.RFID.KIZ.WPF.ViewModel.Sales;
-using Alnotor.WarehouseLogic;
 using DevExpress.Xpf.Grid;
 using System.Linq.Expressions;
 using Alnotor.RFID.KIZ.DB.Sales;
-using Alnotor.RFID.KIZ.WPF.Helpers.Abstract;
-using Alnotor.RFID.KIZ.WPF.Helpers.Search;
-using Alnotor.RFID.KIZ.WPF.Helpers.Search.Abstract;
 
 namespace Alnotor.RFID.KIZ.WPF.View.Sales
 {
@@ -33,12 +26,9 @@ namespace Alnotor.RFID.KIZ.WPF.View.Sales
         /// </summary>
         private void OnRowDoubleClick(object sender, RowDoubleClickEventArgs e)
         {
-            if (IsClosing)
-                return;
-
             // The model is checked by type, so a view bound to any other model ignores the
             // double-click.
-            var vm = View.Model as SalesReestrViewModel;
+            var vm = DataContext as SalesReestrViewModel;
             if (vm != null)
                 vm.SelectCommand.Execute(e.Row);
         }

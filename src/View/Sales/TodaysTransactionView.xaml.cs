@@ -22,10 +22,7 @@ namespace Alnotor.RFID.KIZ.WPF.View.Sales
         /// </summary>
         private void OnRowDoubleClick(object sender, RowDoubleClickEventArgs e)
         {
-            if (IsClosing)
-                return;
-
-            var vm = View.Model as TodaysTransactionsViewModel;
+            var vm = DataContext as TodaysTransactionsViewModel;
             if (vm != null)
                 vm.SelectCommand.Execute(e.Row);
         }

@@ -211,7 +211,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Abstract
         /// The callbacks are stored before the dialog is shown because they run from ProcessClosed
         /// when the view closes.
         /// </summary>
-        protected void ShowAsTrainDialog(Action okResult, Action cancelResult = null, string title = null)
+        protected void ShowAsTrainDialog(Action okResult = null, Action cancelResult = null, string title = null)
         {
             _okResultAction = okResult;
             _cancelResultAction = cancelResult;

@@ -9,7 +9,6 @@ using Alnotor.RFID.KIZ.WPF.Services;
 using Alnotor.RFID.KIZ.WPF.View.Abstract;
 using Alnotor.RFID.KIZ.WPF.ViewModel.Abstract;
 using GalaSoft.MvvmLight;
-using Alnotor.RFID.KIZ.WPF.Extensions;
 
 namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
 {
@@ -34,7 +33,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
 		/// Name and TNVED are not reset here, so values left from an earlier use of this instance
 		/// show up in the new dialog.
 		/// </summary>
-		public FurType Create(IView owner)
+		public FurType Create(IView owner = null)
 		{
 			Description = "Создание нового вида меха";
 			ViewCore.ShowDialog(owner);

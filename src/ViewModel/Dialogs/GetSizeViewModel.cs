@@ -214,7 +214,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
                 return _addCustomSizeCommand ?? (_addCustomSizeCommand = new RelayCommand(() =>
                 {
                     // A null result means the user cancelled, and nothing is added or saved.
-                    var newSize  = ViewModelLocator.Instance.AddNewEntity.CreateNew("Новый размер", x => x.Name,
+                    var newSize  = ViewModelLocator.Instance.AddNewEntity.CreateNew<Size>("Новый размер", x => x.Name,
                         ViewCore, 70);
                     if (newSize != null)
                     {

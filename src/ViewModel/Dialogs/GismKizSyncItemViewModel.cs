@@ -1,5 +1,4 @@
 using Alnotor.RFID.KIZ.DB;
-using Alnotor.WPF.Filters;
 
 using Alnotor.RFID.KIZ.WPF.View.Abstract;
 using Alnotor.RFID.KIZ.WPF.ViewModel.Abstract;

@@ -10,8 +10,6 @@ using Alnotor.RFID.KIZ.WPF.Services;
 using Alnotor.RFID.KIZ.WPF.View;
 using Alnotor.RFID.KIZ.WPF.View.Abstract;
 using Alnotor.RFID.KIZ.WPF.ViewModel.Abstract;
-using Alnotor.RFID.KIZ.WPF.ViewModel.Gism;
-using Alnotor.WPF.Helpers;
 using GalaSoft.MvvmLight.Command;
 
 namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs

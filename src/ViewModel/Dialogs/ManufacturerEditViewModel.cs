@@ -6,7 +6,6 @@ using Alnotor.RFID.KIZ.WPF.ViewModel.Abstract;
 
 using System.ComponentModel.DataAnnotations;
 using Alnotor.RFID.KIZ.WPF.Services;
-using Alnotor.WPF.Filters;
 
 
 namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs

@@ -7,7 +7,6 @@ using Alnotor.RFID.KIZ.WPF.View.Abstract;
 using Alnotor.RFID.KIZ.WPF.ViewModel.Abstract;
 using Alnotor.RFID.KIZ.WPF.ViewModel.Marking;
 using GalaSoft.MvvmLight.Command;
-using Alnotor.RFID.KIZ.WPF.DataModels.Expression;
 using System.Waf.Applications;
 using System.Waf.Applications.Services;
 using Alnotor.Core;

@@ -11,13 +11,11 @@ using System.Windows.Input;
 using Alnotor.RFID.KIZ.DB;
 using Alnotor.RFID.KIZ.DB.Abstract;
 using Alnotor.Reporting;
-using Alnotor.RFID.KIZ.WPF.Command;
 using Alnotor.RFID.KIZ.WPF.DataModels;
 using Alnotor.RFID.KIZ.WPF.Helpers;
 using Alnotor.RFID.KIZ.WPF.Services;
 using Alnotor.RFID.KIZ.WPF.View.Abstract;
 using Alnotor.RFID.KIZ.WPF.ViewModel.Abstract;
-using Alnotor.RFID.KIZ.WPF.ViewModel.GISM;
 using Alnotor.Core;
 using GalaSoft.MvvmLight.Command;
 

@@ -6,7 +6,6 @@ using Alnotor.Core;
 using Alnotor.RFID.KIZ.DB;
 using Alnotor.RFID.KIZ.WPF.Services;
 using Alnotor.RFID.KIZ.WPF.View.Abstract;
-using Alnotor.RFID.KIZ.WPF.View.Windows;
 using Alnotor.RFID.KIZ.WPF.ViewModel.Abstract;
 using GalaSoft.MvvmLight.Command;
 using System.Waf.Applications.Services;

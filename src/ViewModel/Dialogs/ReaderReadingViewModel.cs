@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Alnotor.Core;
-using Alnotor.RFID.GS1.Epc;
+using static Alnotor.RFID.GS1.Epc;
 using Alnotor.RFID.KIZ.DB;
 using Alnotor.RFID.KIZ.WPF.DataModels;
 using Alnotor.RFID.KIZ.WPF.Services;

@@ -18,7 +18,6 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
     using System.Windows.Input;
     using Alnotor.Core.Helpers;
     using Alnotor.Core.Tests;
-    using Alnotor.RFID.KIZ.WPF.Messages;
 
     #endregion
 

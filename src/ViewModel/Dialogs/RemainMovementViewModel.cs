@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Waf.Applications.Services;
 using System.Windows.Input;
 using Alnotor.Core;
 using Alnotor.RFID.KIZ.DB;
 using Alnotor.RFID.KIZ.WPF.DataModels;
-using Alnotor.RFID.KIZ.WPF.Helpers.Commands;
 using Alnotor.RFID.KIZ.WPF.Services;
 using Alnotor.RFID.KIZ.WPF.View.Abstract;
 using Alnotor.RFID.KIZ.WPF.ViewModel.Abstract;

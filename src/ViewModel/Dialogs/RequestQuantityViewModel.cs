@@ -5,7 +5,6 @@ using Alnotor.RFID.KIZ.WPF.ViewModel.Abstract;
 using Alnotor.RFID.KIZ.WPF.View.Abstract;
 using System.Windows.Controls;
 
-using Alnotor.Log;
 
 namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Waf.Applications;
 using System.Windows.Input;
 using Alnotor.RFID.KIZ.DB;
-using Alnotor.RFID.KIZ.DB.ExchangeCommands.KIZ;
 using Alnotor.RFID.KIZ.DB.Helpers;
 using Alnotor.RFID.KIZ.WPF.DataModels.KIZ;
 using Alnotor.RFID.KIZ.WPF.DataModels.Sales;

@@ -5,17 +5,13 @@ using System.Windows.Input;
 using Alnotor.Core;
 using Alnotor.RFID.KIZ.DB.Abstract;
 using Alnotor.RFID.KIZ.DB.MoveCommits;
-using Alnotor.RFID.KIZ.Core.Common;
 using Alnotor.RFID.KIZ.WPF.DataModels.Moves;
 using Alnotor.RFID.KIZ.WPF.Managers;
 using Alnotor.RFID.KIZ.WPF.Services;
 using Alnotor.RFID.KIZ.WPF.ViewModel.Abstract;
-using Alnotor.RFID.KIZ.WPF.ViewModel.Moves.DialogModels;
 using GalaSoft.MvvmLight.Command;
 using Alnotor.RFID.KIZ.WPF.View.Abstract.Moves;
 using Alnotor.RFID.KIZ.DB;
-using Alnotor.RFID.KIZ.WPF.Common;
-using Alnotor.RFID.KIZ.WPF.Extension;
 using Ninject;
 
 namespace Alnotor.RFID.KIZ.WPF.ViewModel.Moves

@@ -3,6 +3,8 @@ using System.Waf.Applications;
 
 namespace Alnotor.RFID.KIZ.WPF.ViewModel.Sales
 {
+    using ViewModel = System.Waf.Applications.ViewModel;
+
     /// <summary>
     /// Menu entry that creates its view model of type T lazily through the locator and runs Action
     /// on it to set it up. Equality depends only on Id.

@@ -10,19 +10,17 @@ using Alnotor.RFID.KIZ.DB;
 using Alnotor.RFID.KIZ.DB.Abstract;
 using Alnotor.RFID.KIZ.DB.Helpers;
 using Alnotor.RFID.KIZ.DB.Sales;
-using Alnotor.RFID.KIZ.WPF.Core.Commands;
 using Alnotor.RFID.KIZ.WPF.DataModels.Sales;
 using Alnotor.RFID.KIZ.WPF.Helpers;
 using Alnotor.RFID.KIZ.WPF.Managers;
-using Alnotor.RFID.KIZ.WPF.Settings;
 using Alnotor.RFID.KIZ.WPF.View.Abstract.Sales;
 using Alnotor.RFID.KIZ.WPF.ViewModel.Abstract;
-using Alnotor.RFID.KIZ.WPF.Views.Desktops;
 using GalaSoft.MvvmLight.Command;
 using Ninject;
 
 namespace Alnotor.RFID.KIZ.WPF.ViewModel.Sales
 {
+    using Store = Alnotor.RFID.KIZ.DB.Store;
     /// <summary>
     /// Модель представления вида детализации документа продажи
     /// </summary>

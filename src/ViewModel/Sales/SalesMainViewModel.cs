@@ -17,12 +17,11 @@ using Alnotor.RFID.KIZ.WPF.Services;
 using Alnotor.RFID.KIZ.WPF.Managers;
 using System.Windows.Input;
 using System.Windows;
-using Store = Alnotor.RFID.KIZ.DB.Store;
 using Alnotor.RFID.KIZ.DB;
-using Alnotor.RFID.KIZ.DB.Sales.Queries;
 
 namespace Alnotor.RFID.KIZ.WPF.ViewModel.Sales
 {
+    using Store = Alnotor.RFID.KIZ.DB.Store;
     /// <summary>
     /// View model for the sales screen: owns the left menu of main, favourite and recent items,
     /// tracks which item is active and routes document create, open, save, send, cancel and delete

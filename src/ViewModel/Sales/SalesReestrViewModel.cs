@@ -12,11 +12,11 @@ using System.Windows.Input;
 using System.Linq.Expressions;
 using Alnotor.RFID.KIZ.DB.Sales;
 using Alnotor.RFID.KIZ.WPF.DataModels.Sales;
-using Alnotor.WarehouseLogic;
 
 
 namespace Alnotor.RFID.KIZ.WPF.ViewModel.Sales
 {
+    using Store = Alnotor.RFID.KIZ.DB.Store;
     /// <summary>
     /// Register of sales documents. The store filter has two sentinel entries: "Все" means no
     /// filter, and "Склад" stands for documents with no store (a null store).

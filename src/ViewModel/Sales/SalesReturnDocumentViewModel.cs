@@ -21,6 +21,7 @@ using Ninject;
 
 namespace Alnotor.RFID.KIZ.WPF.ViewModel.Sales
 {
+    using Store = Alnotor.RFID.KIZ.DB.Store;
     /// <summary>
     /// View model for a sales return document. It also drives a step-by-step helper (Main, Step1,
     /// Step2, Edit) that adds positions or re-marks existing ones.

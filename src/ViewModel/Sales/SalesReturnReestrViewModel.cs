@@ -11,6 +11,7 @@ using GalaSoft.MvvmLight.Command;
 
 namespace Alnotor.RFID.KIZ.WPF.ViewModel.Sales
 {
+    using Store = Alnotor.RFID.KIZ.DB.Store;
     public class SalesReturnReestrViewModel : ViewModelBase<ISalesReturnReestrView>, IFrameDataViewModel
     {
         private readonly IDatabaseManagerFactory _factory;

@@ -12,6 +12,7 @@ using Alnotor.RFID.KIZ.WPF.View.Abstract.Sales;
 using Alnotor.RFID.KIZ.WPF.ViewModel.Abstract;
 namespace Alnotor.RFID.KIZ.WPF.ViewModel.Sales
 {
+    using Store = Alnotor.RFID.KIZ.DB.Store;
     /// <summary>
     /// Summary screen view model: lists sold goods grouped by dress model for a date range and a
     /// store choice.

@@ -10,10 +10,10 @@ using Alnotor.RFID.KIZ.WPF.ViewModel.Abstract;
 using System.Linq.Expressions;
 using System.Windows.Input;
 using Alnotor.RFID.KIZ.DB.Sales;
-using Alnotor.WarehouseLogic;
 
 namespace Alnotor.RFID.KIZ.WPF.ViewModel.Sales
 {
+    using Store = Alnotor.RFID.KIZ.DB.Store;
     /// <summary>
     /// Sold positions for a single day. The store filter uses the same "Все" and null-store
     /// sentinels as the sales register.

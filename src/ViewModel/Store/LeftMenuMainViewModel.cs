@@ -10,10 +10,8 @@ using Alnotor.RFID.KIZ.DB;
 using Alnotor.RFID.KIZ.WPF.DataModels.Store;
 using Alnotor.RFID.KIZ.WPF.Services;
 using Alnotor.RFID.KIZ.WPF.View.Abstract;
-using Alnotor.RFID.KIZ.WPF.View.Common;
 using Alnotor.RFID.KIZ.WPF.ViewModel.Abstract;
 using Alnotor.RFID.KIZ.WPF.ViewModel.Sales;
-using Alnotor.RFID.KIZ.WPF.ViewModel.SelectionList;
 using GalaSoft.MvvmLight.Command;
 using Ninject;
 namespace Alnotor.RFID.KIZ.WPF.ViewModel.Store

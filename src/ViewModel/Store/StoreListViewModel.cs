@@ -35,8 +35,8 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Store
 		private void InitCommands()
 		{
 			AddCommand = new RelayCommand(Add);
-			DeleteCommand = new RelayCommand<KIZ.DB.Store>(Delete);
-			EditCommand = new RelayCommand<KIZ.DB.Store>(Edit);
+			DeleteCommand = new RelayCommand<DB.Store>(Delete);
+			EditCommand = new RelayCommand<DB.Store>(Edit);
 			LoadCommand = new RelayCommand(OnLoad);
 			CloseCommand = new RelayCommand(OnClose);
 		}
@@ -122,7 +122,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Store
 		{
 			get { return KIZSettings.Instance.AdminMode; }
 		}
-		public ICollection<KIZ.DB.Store> Stores
+		public ICollection<DB.Store> Stores
 		{
 			get { return _database.StoreManager.StoreList; }
 		}
@@ -146,7 +146,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Store
 		/// Deletes only after the user confirms; the question warns that the shop's remaining stock
 		/// moves to the warehouse.
 		/// </summary>
-		private void Delete(KIZ.DB.Store obj)
+		private void Delete(DB.Store obj)
 		{
 			var res = ViewModelLocator.Instance.Get<IMessageService>().ShowYesNoQuestion("Все остатки переместятся на склад. Продолжить удаление магазина?");
 			if (res)
@@ -158,7 +158,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Store
 		/// The dialog changes the passed store in place, so Stores is re-raised afterwards to
 		/// refresh the list whether or not it was saved.
 		/// </summary>
-		private void Edit(KIZ.DB.Store obj)
+		private void Edit(DB.Store obj)
 		{
 			var dialog = ViewModelLocator.Instance.GetInstance<AddStoreViewModel>();
 			dialog.ShowDialog(ViewCore, obj);

@@ -1,8 +1,11 @@
 /*
  * Stand-in for WAF's System.Waf.Applications.ViewModel and ViewModel<TView>. The constructor keeps
- * the view and sets its DataContext to the view model at once (WAF may defer that through the
- * dispatcher; here no WPF type is touched, so a view model with a test view runs under Mono).
+ * the view and sets its DataContext to the view model. On a thread with a synchronization context
+ * (the UI thread) that is posted, so the derived constructor finishes before bindings start; with
+ * none (tests under Mono) it is set at once. No WPF type is touched.
  */
+using System.Threading;
+
 namespace System.Waf.Applications
 {
     /// <summary>
@@ -15,7 +18,11 @@ namespace System.Waf.Applications
         protected ViewModel(IView view)
         {
             this.view = view;
-            view.DataContext = this;
+            var context = SynchronizationContext.Current;
+            if (context != null)
+                context.Post(_ => view.DataContext = this, null);
+            else
+                view.DataContext = this;
         }
 
         /// <summary>

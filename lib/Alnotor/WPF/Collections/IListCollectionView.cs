@@ -6,7 +6,7 @@ namespace Alnotor.WPF.Collections
     /// <summary>
     /// Представление коллекции (фильтр, сортировка) с перечислением элементов типа T.
     /// </summary>
-    public interface IListCollectionView<T> : ICollectionView, IEnumerable<T>
+    public interface IListCollectionView<T> : ICollectionView, ICollection<T>
     {
     }
 }

@@ -31,6 +31,30 @@ namespace Alnotor.WPF.Collections
                 while (items.MoveNext())
                     yield return (T)items.Current;
             }
+
+            // Changes go to the source list; reads see the filtered items.
+            bool ICollection<T>.IsReadOnly => false;
+
+            void ICollection<T>.Add(T item) => ((IList)SourceCollection).Add(item);
+
+            bool ICollection<T>.Remove(T item)
+            {
+                var list = (IList)SourceCollection;
+                if (!list.Contains(item))
+                    return false;
+                list.Remove(item);
+                return true;
+            }
+
+            void ICollection<T>.Clear() => ((IList)SourceCollection).Clear();
+
+            bool ICollection<T>.Contains(T item) => Contains(item);
+
+            void ICollection<T>.CopyTo(T[] array, int arrayIndex)
+            {
+                foreach (T item in (IEnumerable<T>)this)
+                    array[arrayIndex++] = item;
+            }
         }
     }
 }

@@ -325,7 +325,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Sales.Steps
                     // Loaded once; only remains whose model has a GTIN are listed.
                     _modelList = new ObservableCollection<RemainsDataModel>(_database.FilteredRemains
                         .Where(r => !string.IsNullOrEmpty(r.DressModel.GTIN))
-                        .Select(r => new RemainsDataModel(r, _database)));
+                        .Select(r => new RemainsDataModel(r, _database, null, null)));
                 }
 
                 return _modelList;

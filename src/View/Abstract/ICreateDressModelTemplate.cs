@@ -1,0 +1,9 @@
+namespace Alnotor.RFID.KIZ.WPF.View.Abstract
+{
+    /// <summary>
+    /// Editor of a model template.
+    /// </summary>
+    public interface ICreateDressModelTemplate : IDialogView
+    {
+    }
+}

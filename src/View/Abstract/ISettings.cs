@@ -1,0 +1,11 @@
+using System.Waf.Applications;
+
+namespace Alnotor.RFID.KIZ.WPF.View.Abstract
+{
+    /// <summary>
+    /// Settings screen.
+    /// </summary>
+    public interface ISettings : IView
+    {
+    }
+}

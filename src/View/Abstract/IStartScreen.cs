@@ -1,0 +1,11 @@
+using System.Waf.Applications;
+
+namespace Alnotor.RFID.KIZ.WPF.View.Abstract
+{
+    /// <summary>
+    /// Start screen of the shell.
+    /// </summary>
+    public interface IStartScreen : IView
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System.Waf.Applications;
+
+namespace Alnotor.RFID.KIZ.WPF.View.Abstract
+{
+    /// <summary>
+    /// Movements with their left menu.
+    /// </summary>
+    public interface IStoreMovementMainView : IView
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System.Waf.Applications;
+
+namespace Alnotor.RFID.KIZ.WPF.View
+{
+    /// <summary>
+    /// Licence screen.
+    /// </summary>
+    public interface ILicense : IView
+    {
+    }
+}
