@@ -750,7 +750,8 @@ namespace Alnotor.RFID.KIZ.WPF.Services
         /// </summary>
         private ISyncCollection<T> CreateSyncCollection<T>(Collection<T> _base) 
         {
-            return _dispatcherService.InvokeSilent(() => new SyncCollection<T>(_base, System.Windows.Application.Current.Dispatcher));
+            // Built on the UI thread, so its current dispatcher is the application's.
+            return _dispatcherService.InvokeSilent(() => new SyncCollection<T>(_base, System.Windows.Threading.Dispatcher.CurrentDispatcher));
         }
 
         public Manufacturer UnknowManufacturer

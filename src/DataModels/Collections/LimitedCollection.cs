@@ -23,7 +23,6 @@ namespace Alnotor.RFID.KIZ.WPF.DataModels.Collections
         private readonly Func<bool> _needLimitTest;
         private readonly int _limit;
         private readonly string _overLimitMessage;
-        private readonly IMessageService _messageService;
         private readonly Func<T, bool> _beforeInsert;
 
         public LimitedCollection(ObservableCollection<T> baseCollection, Func<bool> needLimit, int limit, string overLimitMessage, Func<T, bool> beforeInsert)
@@ -40,10 +39,12 @@ namespace Alnotor.RFID.KIZ.WPF.DataModels.Collections
             _needLimitTest = needLimit;
             _limit = limit;
             _overLimitMessage = overLimitMessage;
-            // The message service is resolved once, from the view-model locator, when the
-            // collection is built.
-            _messageService = ViewModelLocator.Instance.GetInstance<IMessageService>();
         }
+
+        /// <summary>
+        /// The message service is resolved from the view-model locator when the message is shown.
+        /// </summary>
+        private IMessageService MessageService => ViewModelLocator.Instance.GetInstance<IMessageService>();
 
         protected override void InsertItem(int index, T item)
         {
@@ -51,11 +52,7 @@ namespace Alnotor.RFID.KIZ.WPF.DataModels.Collections
             // 10 items, the 11th insert calls needLimit and fails if it returns true.
             if (Count + 1 > _limit && _needLimitTest())
             {
-                // Не работает без асинхронного показа предупреждения 
-                Application.Current.Dispatcher.BeginInvoke((Action)(() =>
-                {
-                    _messageService.ShowError(Application.Current.MainWindow, _overLimitMessage);
-                }));
+                ShowOverLimitMessage();
 
                 // Throwing stops the insert, so neither collection changes and the caller's Add
                 // fails.
@@ -69,6 +66,15 @@ namespace Alnotor.RFID.KIZ.WPF.DataModels.Collections
                 _baseCollection.Insert(index, item);
                 base.InsertItem(index, item);
             }
+        }
+
+        private void ShowOverLimitMessage()
+        {
+            // Не работает без асинхронного показа предупреждения 
+            Application.Current.Dispatcher.BeginInvoke((Action)(() =>
+            {
+                MessageService.ShowError(Application.Current.MainWindow, _overLimitMessage);
+            }));
         }
 
         protected override void ClearItems()
