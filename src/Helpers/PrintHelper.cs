@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Linq;
 using System.Windows;
+using System.Windows.Data;
 using System.Windows.Documents;
 using Alnotor.Core;
 using DevExpress.Xpf.Grid;
@@ -8,7 +9,7 @@ using DevExpress.Xpf.Grid;
 namespace Alnotor.RFID.KIZ.WPF.Helpers
 {
     /// <summary>
-    /// Prints the rows of a grid as a table with its visible columns.
+    /// Prints the rows of a grid, as it shows them, as a table with its visible columns.
     /// </summary>
     public static class PrintHelper
     {
@@ -29,7 +30,8 @@ namespace Alnotor.RFID.KIZ.WPF.Helpers
                 header.Cells.Add(Cell((column.Header ?? column.FieldName).ToString()));
             rows.Rows.Add(header);
 
-            foreach (var item in (grid.ItemsSource as IEnumerable) ?? new object[0])
+            // The rows as the grid shows them: searched and sorted in the collection's default view.
+            foreach (var item in (IEnumerable)CollectionViewSource.GetDefaultView(grid.ItemsSource) ?? new object[0])
             {
                 var row = new TableRow();
                 foreach (var column in columns)

@@ -40,7 +40,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
             MarkingCommissionedCommand = new RelayCommand(() => Get<MarkingViewModel>().ShowDialog(null, false, MarkingItemProductType.Commissioned));
             MarkingReturnedWithoutKizCommand = new RelayCommand(() => Get<MarkingViewModel>().ShowDialog(null, false, MarkingItemProductType.ReturnedWithoutKIZ));
             MarkingDocumentsCommand = new RelayCommand(() => Get<MarkingDocumentsViewModel>().ShowDialog());
-            ImportTsdMarkingDocumentsCommand = new RelayCommand(() => Get<IImportTsdMarkingDocumentService>().Import());
+            MarkingDocumentsTsdCommand = new RelayCommand(() => Get<MarkingDocumentsTsdViewModel>().ShowDialog());
             ProductsCommand = new RelayCommand(() => _showContentService.ShowAsMain(new ProductsView(), "Список изделий"));
 
             // Продажи и перемещения
@@ -77,7 +77,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
         public ICommand MarkingCommissionedCommand { get; }
         public ICommand MarkingReturnedWithoutKizCommand { get; }
         public ICommand MarkingDocumentsCommand { get; }
-        public ICommand ImportTsdMarkingDocumentsCommand { get; }
+        public ICommand MarkingDocumentsTsdCommand { get; }
         public ICommand ProductsCommand { get; }
         public ICommand SalesCommand { get; }
         public ICommand MovesCommand { get; }

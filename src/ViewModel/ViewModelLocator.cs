@@ -154,6 +154,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
             Bind<AddNewEntityViewModel>().ToSelf();
             Bind<MarkingViewModel>().ToSelf();
             Bind<MarkingDocumentsViewModel>().ToSelf();
+            Bind<MarkingDocumentsTsdViewModel>().ToSelf();
             Bind<AddKIZRangeViewModel>().ToSelf();
             Bind<ImportDressModelsViewModel>().ToSelf();
             Bind<ExportDressModelsViewModel>().ToSelf();
@@ -229,6 +230,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
             Bind<IAddNewEntity>().To<AddNewEntity>();
             Bind<IMarking>().To<View.Dialogs.Marking>();
             Bind<IMarkingDocuments>().To<MarkingDocumentsView>();
+            Bind<IMarkingDocumentsTsd>().To<MarkingDocumentsTsdView>();
             Bind<IReaderSearching>().To<ReaderSearching>();
             Bind<IReaderWriting>().To<ReaderWriting>();
             Bind<IReaderReading>().To<ReaderReading>();

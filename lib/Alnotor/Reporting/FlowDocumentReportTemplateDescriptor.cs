@@ -1,14 +1,22 @@
+using System;
 using System.IO;
+using System.Xml;
 
 namespace Alnotor.Reporting
 {
     /// <summary>
     /// Шаблон этикетки или отчёта: файл XAML с FlowDocument. Если в
     /// <see cref="UserDefinedTemplateFolder"/> лежит файл с тем же именем (шаблон, изменённый
-    /// пользователем), берётся он.
+    /// пользователем), берётся он. Разметка читается сразу, а разбирается при первом обращении к
+    /// <see cref="ReportTemplate"/>, так что поиск шаблонов не строит документов.
     /// </summary>
     public class FlowDocumentReportTemplateDescriptor
     {
+        const string FlowDocumentElement = "FlowDocument";
+
+        readonly string _xaml;
+        ReportTemplate _reportTemplate;
+
         /// <summary>
         /// Папка шаблонов, изменённых пользователем.
         /// </summary>
@@ -21,7 +29,14 @@ namespace Alnotor.Reporting
             string userFile = string.IsNullOrEmpty(UserDefinedTemplateFolder)
                 ? null
                 : Path.Combine(UserDefinedTemplateFolder, Path.GetFileName(templateFile));
-            ReportTemplate = new ReportTemplate(File.ReadAllText(File.Exists(userFile) ? userFile : templateFile));
+            _xaml = File.ReadAllText(File.Exists(userFile) ? userFile : templateFile);
+
+            using (var reader = XmlReader.Create(new StringReader(_xaml)))
+            {
+                reader.MoveToContent();
+                if (reader.LocalName != FlowDocumentElement)
+                    throw new FormatException("Шаблон должен быть документом FlowDocument");
+            }
         }
 
         /// <summary>
@@ -34,7 +49,7 @@ namespace Alnotor.Reporting
         /// </summary>
         public string Name => Path.GetFileNameWithoutExtension(FileName);
 
-        public ReportTemplate ReportTemplate { get; }
+        public ReportTemplate ReportTemplate => _reportTemplate ?? (_reportTemplate = new ReportTemplate(_xaml));
 
         public override string ToString() => Name;
     }

@@ -32,7 +32,7 @@ namespace Alnotor.RFID.KIZ.WPF.Managers.EntityFramework {
                 // When the remain has no unmarked units, one is added first so the minus movement
                 // below does not drive the unmarked count negative.
                 if(remain.UnmarkedCount == 0) {
-                    _databaseManagerFactory.RemainsManager.AddToRemains(remain.DressModel, 1);
+                    _databaseManagerFactory.RemainsManager.AddToRemains(remain.DressModel, 1, remain.Store);
                 }
                 RemainMovement moveRemainRecord = RemainMoveHelper.MarkingMinus(remain);
                 _databaseManagerFactory.RemainsManager.DoMovement(moveRemainRecord);

@@ -1045,7 +1045,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
         private void WriteInDB(KIZEntity selectedKIZ, RemainsItemForMarkingDataModel selectedRemainDataModel)
         {
             if (_markingSession == null)
-                _markingSession = new MarkingSession(ProductType);
+                _markingSession = new MarkingSession(ProductType) { MarkingRest = MarkingRest };
 
             if (!_database.MarkingSessions.Contains(_markingSession))
                 _database.MarkingSessions.Add(_markingSession);

@@ -234,8 +234,8 @@ MarkingHelper.GetPrintingLabelsList(d => PrintLabelHelper.PrintAllLabels(d, List
         private void AddMarkedItem()
         {
             var exciseViewModel = ViewModelLocator.Instance.Get<KizSelectViewModel>();
-            // Offered tags are those not marked, those marked but flagged false in GISM, and those
-            // already tied to any marking item.
+            // Left out of the offered tags are those not marked, those marked but flagged false in
+            // GISM, and those already tied to any marking item.
             var kizCollection = _database.KIZEntities
                 .Where(k => k.IsMarked == false || k.IsMarkedInGISM.HasValue && k.IsMarkedInGISM.Value == false || 
                     _database.MarkingItems.Any(m=> m.KIZEntity == k));

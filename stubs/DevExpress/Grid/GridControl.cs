@@ -7,8 +7,10 @@
  * right click focuses and selects the row under the mouse, so a context menu acts on it. A double
  * click on a row raises the TableView's RowDoubleClick. Cells of properties without a setter are
  * not edited; View.AllowEditing = false makes the whole grid read-only. The user can sort by a
- * column and drag columns to reorder them (which renumbers VisibleIndex); there is no grouping,
- * search panel or column chooser.
+ * column and drag columns to reorder them (which renumbers VisibleIndex). The view's SearchString
+ * shows only the rows that hold it in the text of a visible column; the filter is set on the rows'
+ * default collection view, so other lists bound to the same collection show the same rows. There
+ * is no grouping, search panel or column chooser.
  */
 using System;
 using System.Collections;
@@ -279,6 +281,7 @@ namespace DevExpress.Xpf.Grid
 
             syncing = false;
             View?.SetVisibleColumns(order);
+            ApplySearch();
         }
 
         private void DataGrid_ColumnReordered(object sender, DataGridColumnEventArgs e)
@@ -329,6 +332,7 @@ namespace DevExpress.Xpf.Grid
             var grid = (GridControl)d;
             grid.GenerateColumns();
             grid.dataGrid.ItemsSource = grid.ItemsSource as IEnumerable;
+            grid.ApplySearch();
 
             // A selection bound before the rows came is made now.
             if (grid.SelectedItems?.Count > 0)
@@ -539,6 +543,7 @@ namespace DevExpress.Xpf.Grid
             }
 
             grid.ApplyViewOptions();
+            grid.ApplySearch();
         }
 
         /// <summary>
@@ -547,6 +552,45 @@ namespace DevExpress.Xpf.Grid
         internal void ApplyViewOptions()
         {
             dataGrid.IsReadOnly = View != null && !View.AllowEditing;
+        }
+
+        /// <summary>
+        /// Shows only the rows that hold the view's SearchString, or every row when it is empty.
+        /// </summary>
+        internal void ApplySearch()
+        {
+            string text = View?.SearchString;
+            if (string.IsNullOrEmpty(text))
+            {
+                if (dataGrid.Items.Filter != null)
+                {
+                    dataGrid.Items.Filter = null;
+                }
+
+                return;
+            }
+
+            List<string> fields = Columns.Where(x => x.Visible && !string.IsNullOrEmpty(x.FieldName)).Select(x => x.FieldName).ToList();
+            dataGrid.Items.Filter = row => fields.Any(x => CellText(row, x).IndexOf(text, StringComparison.CurrentCultureIgnoreCase) >= 0);
+        }
+
+        /// <summary>
+        /// The text of the value at the property path (e.g. "Item.FullName") of the row.
+        /// </summary>
+        private static string CellText(object row, string path)
+        {
+            object value = row;
+            foreach (string name in path.Split('.'))
+            {
+                if (value == null)
+                {
+                    break;
+                }
+
+                value = TypeDescriptor.GetProperties(value)[name]?.GetValue(value);
+            }
+
+            return value?.ToString() ?? string.Empty;
         }
 
         #endregion

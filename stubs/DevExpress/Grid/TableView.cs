@@ -3,8 +3,10 @@
  * GridControl.View that holds how the grid shows its rows. Here it holds the options the program
  * sets and reads, VisibleColumns (a new list each time the visible columns or their order change,
  * so a DependencyPropertyDescriptor value-changed handler hears of it) and the RowDoubleClick event.
- * AllowEditing makes the grid read-only when false. ShowGroupPanel and ShowSearchPanelMode are kept
- * and read back but change nothing on screen: this grid has no group or search panel.
+ * AllowEditing makes the grid read-only when false. SearchString leaves only the rows where the text
+ * of a visible column holds it (ignoring case), as the search of the real grid does with its panel
+ * hidden. ShowGroupPanel and ShowSearchPanelMode are kept and read back but change nothing on
+ * screen: this grid has no group or search panel.
  */
 using System;
 using System.Collections.Generic;
@@ -40,6 +42,9 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty AllowEditingProperty = DependencyProperty.Register(
             "AllowEditing", typeof(bool), typeof(DataViewBase), new PropertyMetadata(true, OnAllowEditingChanged));
 
+        public static readonly DependencyProperty SearchStringProperty = DependencyProperty.Register(
+            "SearchString", typeof(string), typeof(DataViewBase), new PropertyMetadata(null, OnSearchStringChanged));
+
         /// <summary>
         /// The visible columns in their order on screen.
         /// </summary>
@@ -64,6 +69,15 @@ namespace DevExpress.Xpf.Grid
         }
 
         /// <summary>
+        /// The text searched for in the rows; empty shows every row.
+        /// </summary>
+        public string SearchString
+        {
+            get { return (string)GetValue(SearchStringProperty); }
+            set { SetValue(SearchStringProperty, value); }
+        }
+
+        /// <summary>
         /// The grid this view belongs to.
         /// </summary>
         public GridControl Grid { get; internal set; }
@@ -82,6 +96,11 @@ namespace DevExpress.Xpf.Grid
         private static void OnAllowEditingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ((DataViewBase)d).Grid?.ApplyViewOptions();
+        }
+
+        private static void OnSearchStringChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((DataViewBase)d).Grid?.ApplySearch();
         }
     }
 
