@@ -193,7 +193,7 @@ namespace Alnotor.RFID.KIZ.WPF.Services
             _database.DoBackup();
             // LoadAll has no export file. Its Upload stage only asks GS1 to prepare an export and
             // stores the returned file name.
-            GS1ExchangeTask task = new GS1ExchangeTask() { Type = GS1ExchangeTask.Types.LoadAll, Status = GS1ExchangeTask.Statuses.ToSend };
+            GS1ExchangeTask task = new GS1ExchangeTask() { Type = GS1ExchangeTask.Types.LoadAll, Status = GS1ExchangeTask.Statuses.ToUpload };
             _database.GS1ExchangeTasks.Add(task);
             _database.SaveChanges();
             ThreadPool.QueueUserWorkItem(x =>

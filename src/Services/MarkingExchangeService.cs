@@ -962,6 +962,7 @@ namespace Alnotor.RFID.KIZ.WPF.Services
                             if (dm != null)
                             {
                                 _database.DatabaseManagerFactory.RemainsManager.AddToRemains(dm, 1, null, k);
+                                session.SyncItemCollection.Add(new GismStokedMarkedKizSyncItem { Kiz = k, DressModel = dm });
                             }
                         }
                     }

@@ -778,7 +778,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
                             try
                             {
                                 // колонка IsSimpleMarking заполняется внутри метода на основании корректного ответа от ГИСМ
-                                if (ViewModelLocator.Instance.GetInstance<MarkingExchangeService>().KIZesSynchronization())
+                                if (ViewModelLocator.Instance.GetInstance<IMarkingExchangeService>().KIZesSynchronization())
                                     ConfigBase<KIZSettings>.Instance.IsSimpleMarking = true;
 
                                 // Raised whether or not the synchronisation succeeded, so the view
