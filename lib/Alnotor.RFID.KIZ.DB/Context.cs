@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.Entity;
+using System.Data.Entity.Core.Objects;
+using System.Data.Entity.Infrastructure;
+using System.Data.Entity.Validation;
 using System.IO;
 using System.Linq;
 using Alnotor.RFID.KIZ.DB.IncomingDocs;
@@ -37,7 +40,9 @@ namespace Alnotor.RFID.KIZ.DB
         }
 
         /// <summary>
-        /// Raised by SaveChanges before saving, with the added, changed and deleted entries.
+        /// Raised by SaveChanges with the added, changed and deleted entries, once they are written
+        /// and before they are accepted: added rows already have their ids, and every entry still
+        /// has its state and original values. A handler reads them before it returns.
         /// </summary>
         public event EventHandler<ValidateEntityArgs> Saving;
 
@@ -108,24 +113,38 @@ namespace Alnotor.RFID.KIZ.DB
         }
 
         /// <summary>
-        /// Raises Saving with the pending changes, then saves.
+        /// Saves. With a Saving handler the changes are written, Saving is raised, and only then
+        /// are they accepted.
         /// </summary>
         public override int SaveChanges()
         {
+            if (Saving == null)
+                return base.SaveChanges();
+
             ChangeTracker.DetectChanges();
             var changes = ChangeTracker.Entries()
                 .Where(x => x.State == EntityState.Added || x.State == EntityState.Modified || x.State == EntityState.Deleted)
                 .ToList();
-            if (changes.Count > 0)
+            if (changes.Count == 0)
+                return base.SaveChanges();
+
+            // As base.SaveChanges does, but without accepting the changes at once.
+            if (Configuration.ValidateOnSaveEnabled)
             {
-                Saving?.Invoke(this, new ValidateEntityArgs
-                {
-                    Changes = changes,
-                    Timestamp = DateTime.Now,
-                    StackTrace = Environment.StackTrace
-                });
+                var errors = GetValidationErrors().ToList();
+                if (errors.Count > 0)
+                    throw new DbEntityValidationException("Validation failed for one or more entities. See 'EntityValidationErrors' property for more details.", errors);
             }
-            return base.SaveChanges();
+            var objectContext = ((IObjectContextAdapter)this).ObjectContext;
+            var result = objectContext.SaveChanges(SaveOptions.DetectChangesBeforeSave);
+            Saving(this, new ValidateEntityArgs
+            {
+                Changes = changes,
+                Timestamp = DateTime.Now,
+                StackTrace = Environment.StackTrace
+            });
+            objectContext.AcceptAllChanges();
+            return result;
         }
 
         /// <summary>

@@ -1080,58 +1080,65 @@ namespace Alnotor.RFID.KIZ.WPF.Services
 
         /// <summary>
         /// Log records are written on a thread-pool thread so that saving does not wait on the log
-        /// database. The lock serializes access to the one shared log context, and any error is
-        /// only written to the application log. Only entities implementing ILogTrackerEntity are
-        /// recorded. Deleted entries get no property list.
+        /// database. The changes are read here, while the context still holds them as they were
+        /// saved; after the save they are accepted and tell nothing. The lock serializes access to
+        /// the one shared log context, and any error is only written to the application log. Only
+        /// entities implementing ILogTrackerEntity are recorded. Deleted entries get no property
+        /// list.
         /// </summary>
-        private void Context_Saving(object sender, ValidateEntityArgs e)
+        private void Context_Saving(object sender, ValidateEntityArgs args)
         {
-            ThreadPool.QueueUserWorkItem(s =>
+            try
             {
-                lock (_logTrackerContext)
+                var transaction = new ChangeTransaction();
+                transaction.StackTrace = args.StackTrace;
+                transaction.Timestamp = args.Timestamp;
+
+
+                foreach (DbEntityEntry change in args.Changes)
                 {
-                    try
+                    var entity = change.Entity;
+                    if (entity is ILogTrackerEntity)
                     {
-
-                        var args = s as ValidateEntityArgs;
-
-                        var transaction = new ChangeTransaction();
-                        transaction.StackTrace = args.StackTrace;
-                        transaction.Timestamp = args.Timestamp;
-
-
-                        foreach (DbEntityEntry change in args.Changes)
+                        var logTrackerEntity = entity as ILogTrackerEntity;
+                        var item = new ChangeItem();
+                        item.EntityId = logTrackerEntity.Id;
+                        item.EntityType = logTrackerEntity.GetType().FullName;
+                        item.EntityState = change.State;
+                        if (change.State == EntityState.Added)
                         {
-                            var entity = change.Entity;
-                            if (entity is ILogTrackerEntity)
-                            {
-                                var logTrackerEntity = entity as ILogTrackerEntity;
-                                var item = new ChangeItem();
-                                item.EntityId = logTrackerEntity.Id;
-                                item.EntityType = logTrackerEntity.GetType().FullName;
-                                item.EntityState = change.State;
-                                if (change.State == EntityState.Added)
-                                {
-                                    item.ChangeItemProperties = CreateChangeItemPropertiesForLogTracker(change, false);
-                                }
-                                else if (change.State == EntityState.Modified)
-                                {
-                                    item.ChangeItemProperties = CreateChangeItemPropertiesForLogTracker(change, true);
-                                }
-
-                                transaction.ChangeItems.Add(item);
-                            }
-
+                            item.ChangeItemProperties = CreateChangeItemPropertiesForLogTracker(change, false);
                         }
-                        _logTrackerContext.ChangeTransactions.Add(transaction);
-                        _logTrackerContext.SaveChanges();
+                        else if (change.State == EntityState.Modified)
+                        {
+                            item.ChangeItemProperties = CreateChangeItemPropertiesForLogTracker(change, true);
+                        }
+
+                        transaction.ChangeItems.Add(item);
                     }
-                    catch (Exception ex)
-                    {
-                        SingletonBase<KIZApp>.Instance.Log.Write($"Ошибка в LogTracker: {ex.Message}");
-                    }
+
                 }
-            }, e);
+
+                ThreadPool.QueueUserWorkItem(s =>
+                {
+                    lock (_logTrackerContext)
+                    {
+                        try
+                        {
+                            _logTrackerContext.ChangeTransactions.Add(s as ChangeTransaction);
+                            _logTrackerContext.SaveChanges();
+                        }
+                        catch (Exception ex)
+                        {
+                            SingletonBase<KIZApp>.Instance.Log.Write($"Ошибка в LogTracker: {ex.Message}");
+                        }
+                    }
+                }, transaction);
+            }
+            catch (Exception ex)
+            {
+                SingletonBase<KIZApp>.Instance.Log.Write($"Ошибка в LogTracker: {ex.Message}");
+            }
         }
 
         /// <summary>

@@ -97,6 +97,11 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
         protected IVerificationService _verifyService;
         protected INotificationService _notifyService;
         IDatabase _database;
+        IUpdateSettingsService _updateSettingsService;
+        /// <summary>
+        /// ShowHided as last saved; the filtered lists are told when a save changes it.
+        /// </summary>
+        bool _savedShowHided;
         
         public ObservableCollection<String> _modelDeclarationList;
 
@@ -104,12 +109,17 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
 
 
         public SettingsViewModel(ISettings view, IDatabase database, IVerificationService verifyService, INotificationService notifyService,
-                                       System.Waf.Applications.Services.IMessageService messageService) : base(view)
+                                       System.Waf.Applications.Services.IMessageService messageService, IUpdateSettingsService updateSettingsService) : base(view)
         {
             // Saving is explicit; most setters below change settings in memory only.
             SaveCommand = new RelayCommand(() =>
             {
                 Settings.Save();
+                if (_savedShowHided != Settings.ShowHided)
+                {
+                    _savedShowHided = Settings.ShowHided;
+                    _updateSettingsService.Update(new[] { "ShowHided" });
+                }
             });
 
             SearchCommand = new RelayCommand(Search);
@@ -123,6 +133,8 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
             _verifyService = verifyService;
             _notifyService = notifyService;
             _database = database;
+            _updateSettingsService = updateSettingsService;
+            _savedShowHided = Settings.ShowHided;
             
             // The instance list must exist before ReloadMobileSmartsInstance, which clears and
             // fills it.
@@ -197,6 +209,8 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
                 Settings.RfidReaderUrl = readerData.Url;
                 Settings.RfidReaderDescription = readerData.Description;
                 ViewModelLocator.Instance.GetInstance<ILicenseService>().Refresh();
+                // KIZSettings does not notify, so the view is told the settings changed.
+                RaisePropertyChanged("Settings");
             }
         }
 
@@ -226,6 +240,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
                 Settings.PrintTicketXml = args.PrintTicketXml;
                 Settings.PrintSettings = args.Name;
                 Settings.Save();
+                RaisePropertyChanged("Settings");
             }
         }
 
@@ -245,6 +260,8 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
             {
                 _notifyService.AddNotify("Выбор сертификата", "Сертификат не выбран", NotifyLevel.Warning);
             }
+            // A chosen thumbprint is saved by KIZApp on the CertificateSelected event.
+            RaisePropertyChanged("Settings");
         }
 
         /// <summary>

@@ -29,6 +29,15 @@ namespace Alnotor.RFID.KIZ.DB.LogTracker
         public DbSet<ChangeItem> ChangeItems { get; set; }
 
         public DbSet<ChangeItemProperty> ChangeItemProperties { get; set; }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            // SQL Server Compact keeps an unbounded string in nvarchar(4000); a stack trace or a
+            // value written as JSON is often longer, so these are ntext.
+            modelBuilder.Entity<ChangeTransaction>().Property(x => x.StackTrace).IsMaxLength();
+            modelBuilder.Entity<ChangeItemProperty>().Property(x => x.BeforeChange).IsMaxLength();
+            modelBuilder.Entity<ChangeItemProperty>().Property(x => x.AfterChange).IsMaxLength();
+        }
     }
 
     /// <summary>
