@@ -59,15 +59,15 @@ namespace Alnotor.RFID.KIZ.DB
         }
 
         /// <summary>
-        /// The names the template accepts for the fur; a fur the template does not know keeps its
-        /// own name, no fur gives none.
+        /// The names the template accepts for the fur; none for a fur the template does not know
+        /// (or no fur), so no alias can be chosen for it.
         /// </summary>
         public static IEnumerable<string> GetFuresAliasList(string furName)
         {
-            if (string.IsNullOrWhiteSpace(furName))
-                return new string[0];
             string[] aliases;
-            return Furs.TryGetValue(furName.Trim(), out aliases) ? aliases : new[] { furName.Trim() };
+            if (string.IsNullOrWhiteSpace(furName) || !Furs.TryGetValue(furName.Trim(), out aliases))
+                return new string[0];
+            return aliases;
         }
 
         /// <summary>

@@ -1360,6 +1360,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
 				}
 
 				_database.SaveChanges();
+				_selectAfter?.Invoke(_editModel);
                 // Clearing _editModel makes IsNew true again. A later Save on this instance
                 // creates a new template instead of overwriting the one just saved.
                 _editModel = null;

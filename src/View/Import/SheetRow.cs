@@ -21,10 +21,22 @@ namespace Alnotor.RFID.KIZ.WPF.View.Import
     {
         private static readonly char[] FurSeparators = { '+' };
 
+        private static IDatabase _givenDatabase;
+
         private readonly DataRow _row;
         private readonly IDictionary<string, string> _furTypes;
         private readonly IDatabase _database;
         private readonly bool _f08_0201;
+
+        /// <summary>
+        /// The database the rows look their entries up in: the program's, from the locator, unless
+        /// one is given here (where the locator, a WPF resource, is out of reach).
+        /// </summary>
+        public static IDatabase Database
+        {
+            get { return _givenDatabase ?? ViewModelLocator.Instance.Database; }
+            set { _givenDatabase = value; }
+        }
 
         /// <param name="rowData">The row of the sheet.</param>
         /// <param name="furTypes">Customs code of each fur named as main fur in the sheet (see GenerateFurDictionary).</param>
@@ -32,14 +44,16 @@ namespace Alnotor.RFID.KIZ.WPF.View.Import
         {
             _row = rowData;
             _furTypes = furTypes ?? new Dictionary<string, string>();
-            _database = ViewModelLocator.Instance.Database;
+            _database = Database;
             _f08_0201 = ConfigBase<KIZSettings>.Instance.Gs1Template_f08_0201_Use;
 
             OST = Text(Common.COLUMN_OST);
             GTIN_13 = GetGTIN_13(rowData);
             ManufacturerCode = Text(Common.COLUMN_MANUFACTURER_CODE);
-            FullName = Text(Common.COLUMN_DESCRIPTION);
-            LabelNameString = Text(Common.COLUMN_DESCRIPTION_FULL);
+            // The sheet holds the full name first (written from CorrectFullName), then the label
+            // name; Common numbers them 7 and 8 under the opposite names.
+            FullName = Text(Common.COLUMN_DESCRIPTION_FULL);
+            LabelNameString = Text(Common.COLUMN_DESCRIPTION);
             BrandNameString = Text(Common.COLUMN_BRAND);
             ManufacturerString = Text(Common.COLUMN_MANUFACTURER);
             CountryString = Text(Common.COLUMN_COUNTRY);
@@ -170,7 +184,7 @@ namespace Alnotor.RFID.KIZ.WPF.View.Import
             if (string.IsNullOrEmpty(ModelName))
                 AddError(errors, Common.COLUMN_MODEL, "Не указана модель");
             if (string.IsNullOrEmpty(LabelNameString))
-                AddError(errors, Common.COLUMN_DESCRIPTION_FULL, "Не указано наименование на этикетке");
+                AddError(errors, Common.COLUMN_DESCRIPTION, "Не указан тип модели");
             if (string.IsNullOrEmpty(BrandNameString))
                 AddError(errors, Common.COLUMN_BRAND, "Не указан бренд");
             if (string.IsNullOrEmpty(ManufacturerString))

@@ -88,6 +88,12 @@ namespace DevExpress.Xpf.Grid
         /// </summary>
         private bool syncing;
 
+        /// <summary>
+        /// The search's filter on the rows' view, and the filter the view had before it.
+        /// </summary>
+        private Predicate<object> searchFilter;
+        private Predicate<object> sourceFilter;
+
         public GridControl()
         {
             dataGrid = new DataGrid
@@ -555,23 +561,33 @@ namespace DevExpress.Xpf.Grid
         }
 
         /// <summary>
-        /// Shows only the rows that hold the view's SearchString, or every row when it is empty.
+        /// Shows only the rows that hold the view's SearchString, or every row when it is empty. A
+        /// filter the rows' view has of its own (the database's filtered lists hide deleted items)
+        /// stays in force.
         /// </summary>
         internal void ApplySearch()
         {
+            if (dataGrid.Items.Filter != searchFilter)
+            {
+                sourceFilter = dataGrid.Items.Filter;
+            }
+
             string text = View?.SearchString;
             if (string.IsNullOrEmpty(text))
             {
-                if (dataGrid.Items.Filter != null)
+                searchFilter = null;
+                if (dataGrid.Items.Filter != sourceFilter)
                 {
-                    dataGrid.Items.Filter = null;
+                    dataGrid.Items.Filter = sourceFilter;
                 }
 
                 return;
             }
 
+            Predicate<object> own = sourceFilter;
             List<string> fields = Columns.Where(x => x.Visible && !string.IsNullOrEmpty(x.FieldName)).Select(x => x.FieldName).ToList();
-            dataGrid.Items.Filter = row => fields.Any(x => CellText(row, x).IndexOf(text, StringComparison.CurrentCultureIgnoreCase) >= 0);
+            searchFilter = row => (own == null || own(row)) && fields.Any(x => CellText(row, x).IndexOf(text, StringComparison.CurrentCultureIgnoreCase) >= 0);
+            dataGrid.Items.Filter = searchFilter;
         }
 
         /// <summary>

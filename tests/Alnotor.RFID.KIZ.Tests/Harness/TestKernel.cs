@@ -6,6 +6,7 @@ using Alnotor.RFID.KIZ.IO;
 using Alnotor.RFID.KIZ.WPF;
 using Alnotor.RFID.KIZ.WPF.Managers;
 using Alnotor.RFID.KIZ.WPF.Services;
+using Alnotor.RFID.KIZ.WPF.View.Import;
 using Ninject;
 
 namespace Alnotor.RFID.KIZ.Tests.Harness
@@ -52,6 +53,7 @@ namespace Alnotor.RFID.KIZ.Tests.Harness
             Bind<IVerificationService>().To<VerificationService>().InSingletonScope();
 
             Database.LoadAll();
+            SheetRow.Database = Database;
         }
 
         public IDatabase Database => this.Get<IDatabase>();
