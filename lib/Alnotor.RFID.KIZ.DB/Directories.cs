@@ -389,6 +389,21 @@ namespace Alnotor.RFID.KIZ.DB
 
         public bool IsGISMMember { get; set; }
 
+        /// <summary>
+        /// The same organization is the one with the same GLN: a participant found in the state
+        /// system is the one already stored. Without a GLN only the object itself.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            var other = obj as Organization;
+            return ReferenceEquals(this, other) || (other != null && !string.IsNullOrEmpty(GLN) && GLN == other.GLN);
+        }
+
+        public override int GetHashCode()
+        {
+            return string.IsNullOrEmpty(GLN) ? System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this) : GLN.GetHashCode();
+        }
+
         public override string ToString()
         {
             return FullName;

@@ -12,7 +12,8 @@
  *                  output_id is listed once), unreceived_body (the body of a queue item).
  *   POST web/kizes, web/stocked_unmarked, web/stocked_marked, web/applicants (paged: request/offset,
  *                  limit), web/product_info (request/gtin; the card comes from the GS1 catalogue):
- *                  signed; the participant is the one whose documents the certificate signed.
+ *                  signed; the participant is the one whose documents the certificate signed (the
+ *                  list of all participants, web/applicants, needs only a valid signature).
  *   GET  web/applicants_hint?text=...
  *   POST queue?gln=...&action_id=12|30|31   puts an <item_body> into that participant's queue
  *                  (12 registers the emitted marks, 30 an incoming move order).
@@ -592,6 +593,12 @@ namespace Hosts
 
         private XElement Web(string method, XElement request, X509Certificate2 certificate)
         {
+            // Реестр участников открыт любому, кто подписал запрос; остальное - только своё.
+            if (method == "applicants")
+            {
+                return Page(request, Participants.Elements("participant").Select(Applicant));
+            }
+
             var gln = ParticipantOf(certificate);
             if (gln == null)
             {
@@ -620,9 +627,6 @@ namespace Hosts
                     return Page(request, own.Where(s => (string)s.Attribute("state") == "stock" && (bool)s.Attribute("marked")).Select(s => new XElement("item",
                         new XElement("sign_num", (string)s.Attribute("num")),
                         new XElement("gtin", (string)s.Attribute("gtin")))));
-
-                case "applicants":
-                    return Page(request, Participants.Elements("participant").Select(Applicant));
 
                 case "product_info":
                     var product = _findProduct(((string)request.Element("gtin"))?.Trim());

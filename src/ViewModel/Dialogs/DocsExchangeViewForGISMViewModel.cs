@@ -96,11 +96,11 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
         {
             try
             {
-                // Only documents waiting for a reply (sent for registration or for a state change)
+                // Only documents waiting for a reply (sent, or with a receipt that is not final)
                 // are candidates for timing out.
                 foreach (var docExchange in Docs.Where(d => d.ExchangeDocument != null &&
-                                                            (d.ExchangeDocument.State == MarkirovkaExchangeDocumentStates.SendedForRegister ||
-                                                             d.ExchangeDocument.State == MarkirovkaExchangeDocumentStates.SendedForChangeState)))
+                                                            (d.ExchangeDocument.State == MarkirovkaExchangeDocumentStates.WaitingAnswer ||
+                                                             d.ExchangeDocument.State == MarkirovkaExchangeDocumentStates.NoCriticalError)))
                 {
                     var exchangeDoc = docExchange.ExchangeDocument;
                     if (exchangeDoc == null)

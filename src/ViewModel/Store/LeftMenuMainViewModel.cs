@@ -346,13 +346,15 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Store
             // position per given tag entity before the dialog opens.
             var document = new FavoriteViewItemModel<AddStoreMovementViewModel>("Перемещения", "", o =>
             {
+                // Init makes the new document and fills the stores from it, so the source store is
+                // set after it.
+                o.Init(null);
                 o.IsNew = true;
                 o.SourceStore = store;           
-                o.Init(null);
                 o.SaveCommand = _saveCommand;
                 o.CancelCommand = _cancelCommand;
-                // Because the action reruns on each Instance access, these positions may be
-                // appended again every time the frame is read.
+                // The action reruns on each Instance access: Init starts the document anew, and
+                // these positions are added to it again.
                 foreach (var kizEntity in kizList)
                 {
                     var stmPos = new Alnotor.RFID.KIZ.DB.Stores.StoreMovementPosition()

@@ -37,6 +37,11 @@ namespace DevExpress.Xpf.Grid
         /// <summary>
         /// The path of the row property the column shows.
         /// </summary>
+        /// <summary>
+        /// The descriptor of a column made from a typed list (a DataTable's column).
+        /// </summary>
+        internal System.ComponentModel.PropertyDescriptor Descriptor { get; set; }
+
         public string FieldName
         {
             get { return (string)GetValue(FieldNameProperty); }

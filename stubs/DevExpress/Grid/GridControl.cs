@@ -242,7 +242,9 @@ namespace DevExpress.Xpf.Grid
             {
                 result = new DataGridTextColumn
                 {
-                    Binding = string.IsNullOrEmpty(column.FieldName) ? null : new Binding(column.FieldName) { ValidatesOnDataErrors = true }
+                    Binding = string.IsNullOrEmpty(column.FieldName) ? null
+                        : column.Descriptor != null ? new Binding { Path = new PropertyPath("(0)", column.Descriptor) }
+                        : new Binding(column.FieldName) { ValidatesOnDataErrors = true }
                 };
             }
 
@@ -304,13 +306,15 @@ namespace DevExpress.Xpf.Grid
                 return;
             }
 
-            // The item type comes from IEnumerable<T>, else from the first item.
-            Type itemType = items.GetType().GetInterfaces().Concat(new[] { items.GetType() })
+            // A typed list (a DataView of a DataTable) names its own columns, even with no rows;
+            // else the item type comes from IEnumerable<T>, else from the first item.
+            var typedList = items as ITypedList;
+            Type itemType = typedList != null ? null : items.GetType().GetInterfaces().Concat(new[] { items.GetType() })
                 .Where(x => x.IsGenericType && x.GetGenericTypeDefinition() == typeof(IEnumerable<>))
                 .Select(x => x.GetGenericArguments()[0])
                 .FirstOrDefault(x => x != typeof(object))
                 ?? items.Cast<object>().FirstOrDefault()?.GetType();
-            if (itemType == null)
+            if (typedList == null && itemType == null)
             {
                 return;
             }
@@ -320,11 +324,14 @@ namespace DevExpress.Xpf.Grid
                 Columns.Clear();
             }
 
-            foreach (PropertyDescriptor property in TypeDescriptor.GetProperties(itemType).Cast<PropertyDescriptor>().Where(x => x.IsBrowsable))
+            var properties = typedList != null ? typedList.GetItemProperties(null) : TypeDescriptor.GetProperties(itemType);
+            foreach (PropertyDescriptor property in properties.Cast<PropertyDescriptor>().Where(x => x.IsBrowsable))
             {
                 if (Columns[property.Name] == null)
                 {
-                    Columns.Add(new GridColumn { FieldName = property.Name, Header = property.DisplayName });
+                    // Such columns are bound through their descriptor, as their names need not be
+                    // valid binding paths.
+                    Columns.Add(new GridColumn { FieldName = property.Name, Header = property.DisplayName, Descriptor = typedList != null ? property : null });
                 }
             }
         }
