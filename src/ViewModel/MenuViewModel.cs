@@ -121,8 +121,14 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
 
         private void Backup()
         {
+            // DoBackup only logs a failure, so the copy is looked for in the backup folder.
+            var folder = KIZApp.Instance.BackupFolder;
+            var before = System.IO.Directory.GetFiles(folder).Length;
             Get<IDatabase>().DoBackup();
-            _messageService.ShowMessage("Резервная копия базы данных сохранена в папку " + KIZApp.Instance.BackupFolder);
+            if (System.IO.Directory.GetFiles(folder).Length > before)
+                _messageService.ShowMessage("Резервная копия базы данных сохранена в папку " + folder);
+            else
+                _messageService.ShowError("Не удалось сохранить резервную копию базы данных, подробности в журнале программы.");
         }
 
         private void Restore()

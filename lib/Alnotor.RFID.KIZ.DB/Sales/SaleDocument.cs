@@ -91,6 +91,11 @@ namespace Alnotor.RFID.KIZ.DB.Sales
     /// </summary>
     public class SalePosition
     {
+        public SalePosition()
+        {
+            SaleDate = DateTime.Now;
+        }
+
         public int Id { get; set; }
 
         [Required]

@@ -16,17 +16,18 @@ namespace Alnotor.RFID.KIZ.DB.Sales
     {
         Unknown = 0,
         /// <summary>
-        /// Товар годен.
-        /// </summary>
-        Good = 1,
-        /// <summary>
-        /// Товар продаётся.
-        /// </summary>
-        Sale = 2,
-        /// <summary>
         /// Возврат в оборот с тем же КИЗ.
         /// </summary>
         WithReturn = 3,
+        /// <summary>
+        /// Товар годен: the KIZ is whole, no new marking is needed (the same as WithReturn).
+        /// </summary>
+        Good = WithReturn,
+        /// <summary>
+        /// Товар снова продаётся: the unit goes back to stock with its KIZ (the same as
+        /// WithReturn).
+        /// </summary>
+        Sale = WithReturn,
         /// <summary>
         /// Возврат в оборот со списанием КИЗ и перемаркировкой.
         /// </summary>
@@ -134,8 +135,19 @@ namespace Alnotor.RFID.KIZ.DB.Sales
 
         public bool IsKizDamaged { get; set; }
 
+        /// <summary>
+        /// The item came back with its KIZ (the KIZ was read); false when it came without one.
+        /// </summary>
         public bool IsDateRight { get; set; }
 
-        public SalesReturnDocumentPositionType Type { get; set; }
+        /// <summary>
+        /// Follows from the two checks of the return: with a whole KIZ the item goes back to
+        /// circulation with it; with a damaged KIZ that KIZ is written off and the item marked anew;
+        /// without a KIZ the item is only marked anew.
+        /// </summary>
+        [NotMapped]
+        public SalesReturnDocumentPositionType Type => !IsDateRight
+            ? SalesReturnDocumentPositionType.WithoutReaction
+            : IsKizDamaged ? SalesReturnDocumentPositionType.WithReject : SalesReturnDocumentPositionType.WithReturn;
     }
 }

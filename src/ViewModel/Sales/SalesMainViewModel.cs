@@ -570,6 +570,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Sales
             var doc = new SaleDocument
             {
                 Store = store,
+                DocNumber = model.DocNumber
             };
             foreach (var item in kizList)
             {

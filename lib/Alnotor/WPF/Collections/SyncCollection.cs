@@ -5,6 +5,8 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
+using System.Runtime.ExceptionServices;
+using System.Threading;
 using System.Windows.Threading;
 
 namespace Alnotor.WPF.Collections
@@ -91,15 +93,39 @@ namespace Alnotor.WPF.Collections
         #endregion
 
         /// <summary>
-        /// Выполняет действие в потоке диспетчера (сразу, если это он и есть). Перегрузка
-        /// Invoke(DispatcherPriority, Delegate) есть и в WindowsBase из Mono, Invoke(Action) - нет.
+        /// Выполняет действие в потоке диспетчера (сразу, если это он и есть) и ждёт его
+        /// окончания. Invoke из другого потока в WindowsBase из Mono не возвращается (ждёт кадра
+        /// своего потока), поэтому действие ставится в очередь через BeginInvoke и ожидается здесь.
         /// </summary>
         void OnDispatcher(Action action)
         {
             if (_dispatcher == null || _dispatcher.CheckAccess())
+            {
                 action();
-            else
-                _dispatcher.Invoke(DispatcherPriority.Send, action);
+                return;
+            }
+
+            ExceptionDispatchInfo error = null;
+            using (var done = new ManualResetEvent(false))
+            {
+                _dispatcher.BeginInvoke(DispatcherPriority.Send, new Action(() =>
+                {
+                    try
+                    {
+                        action();
+                    }
+                    catch (Exception ex)
+                    {
+                        error = ExceptionDispatchInfo.Capture(ex);
+                    }
+                    finally
+                    {
+                        done.Set();
+                    }
+                }));
+                done.WaitOne();
+            }
+            error?.Throw();
         }
 
         void Change(Action change)
