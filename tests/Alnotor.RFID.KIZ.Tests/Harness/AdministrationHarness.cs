@@ -22,11 +22,13 @@ namespace Alnotor.RFID.KIZ.Tests.Harness
     /// </summary>
     public sealed class TestHosts : System.IDisposable
     {
-        public readonly string Folder = Path.Combine(TestApp.DataFolder, "hosts-" + System.Guid.NewGuid().ToString("N"));
+        public readonly string Folder;
         public readonly HostServer Server;
 
-        public TestHosts()
+        /// <param name="folder">the hosts' data, prepared by the test; a new folder when null</param>
+        public TestHosts(string folder = null)
         {
+            Folder = folder ?? Path.Combine(TestApp.DataFolder, "hosts-" + System.Guid.NewGuid().ToString("N"));
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -37,7 +39,29 @@ namespace Alnotor.RFID.KIZ.Tests.Harness
 
         public string Url(string path) => Server.BaseUrl + path;
 
+        /// <summary>
+        /// Posts to one of the hosts' own methods (for example the GISM queue) and returns the answer.
+        /// </summary>
+        public string Post(string path, System.Xml.Linq.XElement body)
+        {
+            using (var client = new WebClient { Encoding = System.Text.Encoding.UTF8 })
+                return client.UploadString(Url(path), body.ToString());
+        }
+
         public void Dispose() => Server.Stop();
+
+        /// <summary>
+        /// The certificate named so, made once in the run.
+        /// </summary>
+        public static string Certificate(string name)
+        {
+            lock (typeof(TestHosts))
+            {
+                var folder = Directory.CreateDirectory(Path.Combine(TestApp.DataFolder, "certificates")).FullName;
+                var pfx = Path.Combine(folder, name + ".pfx");
+                return File.Exists(pfx) ? pfx : MakeCertificate(pfx);
+            }
+        }
 
         /// <summary>
         /// A self-signed certificate with its key in a .pfx without password, as Mono reads it.

@@ -1,8 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Xml.Linq;
 using Alnotor.RFID.KIZ.DB;
@@ -24,20 +21,17 @@ namespace Alnotor.RFID.KIZ.Tests.Harness
         public const string Gln = "4600000000008";
         public const string OtherGln = "4600000000022";
 
-        private static readonly Lazy<string> Certificate = new Lazy<string>(() => MakeCertificate("participant"));
-        private static readonly Lazy<string> OtherCertificate = new Lazy<string>(() => MakeCertificate("counterparty"));
+        private readonly TestHosts _hosts = new TestHosts();
 
-        public readonly HostServer Server;
+        public HostServer Server => _hosts.Server;
         public readonly TestKernel Kernel;
         public readonly UiDispatcherService Dispatcher = new UiDispatcherService();
 
         public GismStand()
         {
-            Server = new HostServer(Path.Combine(TestApp.DataFolder, "hosts-" + Guid.NewGuid().ToString("N")));
-            Server.Start(FreePort());
             Kernel = new TestKernel(Gln);
             Kernel.Settings.MarkingServiceUrl = Url;
-            Kernel.Settings.MarkingCertificateFile = Certificate.Value;
+            Kernel.Settings.MarkingCertificateFile = TestHosts.Certificate("participant");
             Kernel.Settings.Save();
             Kernel.Rebind<IDispatcherService>().ToConstant(Dispatcher);
             Kernel.Bind<IMarkingExchangeService>().To<MarkingExchangeService>().InSingletonScope();
@@ -102,10 +96,7 @@ namespace Alnotor.RFID.KIZ.Tests.Harness
         /// </summary>
         public XElement Post(string method, XElement body)
         {
-            using (var client = new WebClient { Encoding = System.Text.Encoding.UTF8 })
-            {
-                return XElement.Parse(client.UploadString(Url + method, body.ToString()));
-            }
+            return XElement.Parse(_hosts.Post("gism/" + method, body));
         }
 
         /// <summary>
@@ -116,7 +107,7 @@ namespace Alnotor.RFID.KIZ.Tests.Harness
         {
             Post("participants", new XElement("participant", new XElement("gln", OtherGln), new XElement("name", "ООО Северный мех"),
                 new XElement("inn", "7701000001"), new XElement("kpp", "770101001")));
-            return new MarkingInteractionService(new Participant { MarkingServiceUrl = Url, MarkingCertificateFile = OtherCertificate.Value });
+            return new MarkingInteractionService(new Participant { MarkingServiceUrl = Url, MarkingCertificateFile = TestHosts.Certificate("counterparty") });
         }
 
         private class Participant : IExchangeSettings
@@ -128,37 +119,7 @@ namespace Alnotor.RFID.KIZ.Tests.Harness
 
         public void Dispose()
         {
-            Server.Stop();
-        }
-
-        /// <summary>
-        /// A self-signed RSA certificate with its key in a .pfx without password (the form Mono reads).
-        /// </summary>
-        private static string MakeCertificate(string name)
-        {
-            var folder = Path.Combine(TestApp.DataFolder, "certificates");
-            Directory.CreateDirectory(folder);
-            var pfx = Path.Combine(folder, name + ".pfx");
-            Run($"req -x509 -newkey rsa:2048 -nodes -keyout \"{pfx}.key\" -out \"{pfx}.crt\" -days 30 -subj \"/CN={name}/O=Test\"");
-            Run($"pkcs12 -export -in \"{pfx}.crt\" -inkey \"{pfx}.key\" -out \"{pfx}\" -passout pass: -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
-            return pfx;
-        }
-
-        private static void Run(string arguments)
-        {
-            var process = Process.Start(new ProcessStartInfo("openssl", arguments) { UseShellExecute = false, RedirectStandardError = true });
-            process.StandardError.ReadToEnd();
-            process.WaitForExit();
-            Assert.Equal(0, process.ExitCode);
-        }
-
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
+            _hosts.Dispose();
         }
     }
 

@@ -1,9 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml.Linq;
 using Alnotor.RFID.KIZ.DB;
@@ -19,15 +16,15 @@ namespace Alnotor.RFID.KIZ.Tests.Harness
     /// </summary>
     public sealed class StockHosts : IDisposable
     {
-        private static readonly Lazy<string> CertificateFile = new Lazy<string>(MakeCertificate);
+        private static readonly string CertificateFile = TestHosts.Certificate("participant");
 
-        private readonly HostServer _server;
+        private readonly TestHosts _hosts;
 
         public StockHosts(TestKernel kernel, params XElement[] gismSigns)
         {
             Folder = Path.Combine(TestApp.DataFolder, "hosts-" + Guid.NewGuid().ToString("N"));
             var gln = kernel.Settings.GLN;
-            var thumbprint = new X509Certificate2(CertificateFile.Value, "").Thumbprint;
+            var thumbprint = new X509Certificate2(CertificateFile, "").Thumbprint;
             Directory.CreateDirectory(Path.Combine(Folder, "gism"));
             new XElement("state", new XAttribute("next_id", 1),
                 new XElement("participants", new XElement("participant", new XAttribute("gln", gln), new XAttribute("name", "Тест"))),
@@ -35,19 +32,14 @@ namespace Alnotor.RFID.KIZ.Tests.Harness
                 new XElement("signs", gismSigns.Select(s => { s.SetAttributeValue("owner", gln); return s; })),
                 new XElement("documents"), new XElement("orders"), new XElement("queue")).Save(Path.Combine(Folder, "gism", "state.xml"));
 
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _server = new HostServer(Folder);
-            _server.Start(port);
+            _hosts = new TestHosts(Folder);
 
             var settings = kernel.Settings;
-            settings.GS1ServiceUrl = _server.BaseUrl + "gs1/";
-            settings.MarkingServiceUrl = _server.BaseUrl + "gism/";
+            settings.GS1ServiceUrl = _hosts.Url("gs1/");
+            settings.MarkingServiceUrl = _hosts.Url("gism/");
             settings.GS1Password = "gs1-password";
             settings.SleepBeforeDownloadFromGS1 = 0;
-            settings.MarkingCertificateFile = CertificateFile.Value;
+            settings.MarkingCertificateFile = CertificateFile;
             settings.Save();
         }
 
@@ -97,25 +89,7 @@ namespace Alnotor.RFID.KIZ.Tests.Harness
 
         public void Dispose()
         {
-            _server.Stop();
-        }
-
-        private static string MakeCertificate()
-        {
-            var pfx = Path.Combine(TestApp.DataFolder, "gism.pfx");
-            Directory.CreateDirectory(TestApp.DataFolder);
-            Run($"req -x509 -newkey rsa:2048 -nodes -keyout \"{pfx}.key\" -out \"{pfx}.pem\" -days 30 -subj \"/CN=Test/O=Test\"");
-            Run($"pkcs12 -export -in \"{pfx}.pem\" -inkey \"{pfx}.key\" -out \"{pfx}\" -passout pass: -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
-            return pfx;
-        }
-
-        private static void Run(string arguments)
-        {
-            var process = Process.Start(new ProcessStartInfo("openssl", arguments) { UseShellExecute = false, RedirectStandardError = true });
-            process.StandardError.ReadToEnd();
-            process.WaitForExit();
-            if (process.ExitCode != 0)
-                throw new InvalidOperationException("openssl " + arguments);
+            _hosts.Dispose();
         }
     }
 }

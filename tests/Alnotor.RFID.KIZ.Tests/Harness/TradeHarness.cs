@@ -1,9 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Threading;
 using System.Xml.Linq;
@@ -22,8 +19,7 @@ namespace Alnotor.RFID.KIZ.Tests.Harness
     /// </summary>
     public class TradeKernel : TestKernel
     {
-        private static readonly Lazy<string> Certificate = new Lazy<string>(MakeCertificate);
-        private HostServer _server;
+        private TestHosts _hosts;
 
         private int _running;
         private int _passes;
@@ -45,21 +41,16 @@ namespace Alnotor.RFID.KIZ.Tests.Harness
         /// </summary>
         public void StartGism()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _server = new HostServer(Path.Combine(TestApp.App.ProfileFolder, "Hosts"));
-            _server.Start(port);
-            Settings.MarkingServiceUrl = _server.BaseUrl + "gism/";
-            Settings.MarkingCertificateFile = Certificate.Value;
+            _hosts = new TestHosts(Path.Combine(TestApp.App.ProfileFolder, "Hosts"));
+            Settings.MarkingServiceUrl = _hosts.Url("gism/");
+            Settings.MarkingCertificateFile = TestHosts.Certificate("participant");
             Settings.Save();
         }
 
         public override void Dispose(bool disposing)
         {
             Wait(() => _running == 0 && (DateTime.Now - _lastEvent).TotalMilliseconds > 300);
-            _server?.Stop();
+            _hosts?.Dispose();
             base.Dispose(disposing);
         }
 
@@ -105,10 +96,7 @@ namespace Alnotor.RFID.KIZ.Tests.Harness
         /// </summary>
         public void Enqueue(string gln, int actionId, XElement body)
         {
-            using (var client = new WebClient())
-            {
-                client.UploadString(Settings.MarkingServiceUrl + "queue?gln=" + gln + "&action_id=" + actionId, body.ToString());
-            }
+            _hosts.Post("gism/queue?gln=" + gln + "&action_id=" + actionId, body);
         }
 
         /// <summary>
@@ -149,23 +137,6 @@ namespace Alnotor.RFID.KIZ.Tests.Harness
                 Dispatcher.PushFrame(frame);
                 Thread.Sleep(50);
             }
-        }
-
-        private static string MakeCertificate()
-        {
-            var folder = Path.Combine(TestApp.DataFolder, "certificate");
-            Directory.CreateDirectory(folder);
-            var pfx = Path.Combine(folder, "gism.pfx");
-            Run($"req -x509 -newkey rsa:2048 -nodes -keyout \"{pfx}.key\" -out \"{pfx}.crt\" -days 30 -subj \"/CN=Test Fur Maker/O=Test\"");
-            Run($"pkcs12 -export -in \"{pfx}.crt\" -inkey \"{pfx}.key\" -out \"{pfx}\" -passout pass: -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
-            return pfx;
-        }
-
-        private static void Run(string args)
-        {
-            var process = Process.Start(new ProcessStartInfo("openssl", args) { UseShellExecute = false, RedirectStandardError = true });
-            process.StandardError.ReadToEnd();
-            process.WaitForExit();
         }
     }
 }
