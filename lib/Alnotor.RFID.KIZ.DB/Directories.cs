@@ -244,6 +244,21 @@ namespace Alnotor.RFID.KIZ.DB
 
         public TNVED TNVED { get; set; }
 
+        /// <summary>
+        /// The same fur type is the one with the same name: a fur type entered again is the one
+        /// already stored. Without a name only the object itself.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            var other = obj as FurType;
+            return ReferenceEquals(this, other) || (other != null && !string.IsNullOrEmpty(Name) && Name == other.Name);
+        }
+
+        public override int GetHashCode()
+        {
+            return string.IsNullOrEmpty(Name) ? System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this) : Name.GetHashCode();
+        }
+
         public override string ToString()
         {
             return Name;

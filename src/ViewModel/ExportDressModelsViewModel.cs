@@ -179,10 +179,8 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
         }
 
         /// <summary>
-        /// Changing this flag writes _needGtin and _noNeedGtin directly. It skips their setters, so
-        /// the GTIN filter properties raise no change notification and the table is not refilled.
         /// Turning TSD export on selects only models that have a GTIN. Turning it off selects only
-        /// models without one.
+        /// models without one. The table is refilled as choosing a filter does.
         /// </summary>
         public bool ExportToTSD
         {
@@ -193,8 +191,8 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
                 _exportToTsd = value;
                 RaisePropertyChanged("NeedDate");
                 RaisePropertyChanged("ExportToTSD");
-                _needGtin = value;
-                _noNeedGtin = !value;
+                IsNeedGtin = value;
+                IsNoNeedGtin = !value;
             }
         }
 

@@ -149,7 +149,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
 
 		public void Add()
 		{
-			string strRes = KIZSign;
+			string strRes = KIZSign ?? string.Empty;
 			// The number is normalised in place; on failure the error message shows the normalised
 			// text, not the raw input.
 			if(!KIZHelper.NormalizeAndValidate(ref strRes))
@@ -159,9 +159,9 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
 			}
 			else
 			{
-				// With no KIZ type chosen, a valid number is neither stored nor reported, and
-				// Message keeps its previous text.
-				if (KizDescription != null)
+				if (KizDescription == null)
+					Message.Set(StatusType.Error, "Требуется указать тип КИЗ");
+				else
 				{
 					// Duplicates are matched case-insensitively against the normalised number.
 					if (_database.KIZEntities.Any(x => x.SignNum.EqualsIgnoreCase(strRes)))

@@ -160,8 +160,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.KIZ
                             "Все позиции документа будут возвращены на склад! Продолжить удаление документа?"))
             {
                 obj.Delete();
-                // The favourite entry is removed by the bare id, with no "M" prefix.
-                Parent.MenuFavoriteItem.Remove(obj.Item.Id.ToString());
+                Parent.MenuFavoriteItem.Remove("M" + obj.Item.Id);
                 // Refreshes whatever frame is active so the deleted document drops off the list.
                 Parent.ActiveItem.RefreshInstance();
             }

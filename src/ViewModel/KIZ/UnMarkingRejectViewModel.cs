@@ -155,8 +155,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.KIZ
                             "Все позиции документа будут возвращены на склад! Продолжить удаление документа?"))
             {
                 obj.Delete();
-                // The favourite entry is removed by the bare id, with no "U" prefix.
-                Parent.MenuFavoriteItem.Remove(obj.Item.Id.ToString());
+                Parent.MenuFavoriteItem.Remove("U" + obj.Item.Id);
                 // Refreshes the active frame so the deleted document drops off the list.
                 Parent.ActiveItem.RefreshInstance();
             }

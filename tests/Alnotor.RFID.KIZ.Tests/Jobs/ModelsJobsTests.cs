@@ -199,6 +199,8 @@ namespace Alnotor.RFID.KIZ.Tests.Jobs
             Assert.False(db.FurTypes.Contains(fur));
             db.FurTypes.Add(fur);
             db.SaveChanges();
+            // Entered again under the same name, it is the stored one.
+            Assert.Same(fur, db.FurTypes.ElementAt(db.FurTypes.IndexOf(new FurType("Рысь", fur.TNVED))));
 
             var model = NewModelInStock(kernel, NewTemplate(kernel, "М-21", "Рысь"), 1);
             var service = kernel.Get<IGS1ExcelService>();
