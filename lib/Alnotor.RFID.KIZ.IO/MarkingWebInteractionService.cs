@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.ServiceModel;
 using System.Xml.Linq;
 using Alnotor.Core;
 using Alnotor.RFID.KIZ.IO.Helpers;
@@ -99,8 +100,17 @@ namespace Alnotor.RFID.KIZ.IO
 
         public IEnumerable<IApplicantFromGISM> GetApplicantsHint(string text, ILog log)
         {
-            var response = XDocument.Parse(GismHttp.Get(_settings.MarkingServiceUrl, "web/applicants_hint?text=" + Uri.EscapeDataString(text ?? ""))).Root;
-            return response.Element("items").Elements("item").Select(ToApplicant).ToList();
+            try
+            {
+                var response = XDocument.Parse(GismHttp.Get(_settings.MarkingServiceUrl, "web/applicants_hint?text=" + Uri.EscapeDataString(text ?? ""))).Root;
+                return response.Element("items").Elements("item").Select(ToApplicant).ToList();
+            }
+            catch (CommunicationException ex)
+            {
+                // Без связи с системой подсказок нет.
+                log.Write("ГИСМ: подсказки участников не получены", ex);
+                return new List<IApplicantFromGISM>();
+            }
         }
 
         private static IApplicantFromGISM ToApplicant(XElement x)

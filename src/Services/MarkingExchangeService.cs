@@ -48,6 +48,8 @@ namespace Alnotor.RFID.KIZ.WPF.Services
 
 
         private bool _manualExchangeInActive = false;
+        // The number of the latest "exchange now" request.
+        private int _manualExchangeRequest;
         public event EventHandler<DocumentExchangeProcessedEventArgs> DocumentProcessing;
         public event EventHandler<DocumentExchangeProcessedEventArgs> DocumentProcessed;
         private Action _manualExchangeFinished;
@@ -538,14 +540,15 @@ namespace Alnotor.RFID.KIZ.WPF.Services
         private void ProcessDocumentsAuto(List<MarkirovkaExchangeDocument> docs)
         {
             // The flags are checked again because either can change between the watcher's filter
-            // and this callback.
-            if (ConfigBase<KIZSettings>.Instance.GISMAutoExchange || _manualExchangeInActive)
+            // and this callback. The "exchange now" request standing now is the one this pass takes.
+            var request = _manualExchangeInActive ? _manualExchangeRequest : 0;
+            if (ConfigBase<KIZSettings>.Instance.GISMAutoExchange || request != 0)
             {
-                ProcessDocuments(docs, (string s, bool f) => { });
+                ProcessDocuments(docs, (string s, bool f) => { }, request);
             }
         }
 
-        private void ProcessDocuments(List<MarkirovkaExchangeDocument> docs, Action<string, bool> changeStatus)
+        private void ProcessDocuments(List<MarkirovkaExchangeDocument> docs, Action<string, bool> changeStatus, int manualRequest = 0)
         {
             List<string> communicateExceptionMessages = new List<string>();
 
@@ -611,9 +614,9 @@ namespace Alnotor.RFID.KIZ.WPF.Services
             }
             finally
             {
-                // Runs even when processing throws, so a manual exchange callback always fires and
-                // the flag is always reset.
-                FinishManualExchange();
+                // Runs even when processing throws, so the manual exchange this pass took always
+                // ends.
+                FinishManualExchange(manualRequest);
 
                 var finish = DateTime.Now;
 
@@ -1144,14 +1147,19 @@ namespace Alnotor.RFID.KIZ.WPF.Services
         {
             // Until the pass finishes, this flag makes the watcher accept documents even with auto
             // exchange off.
+            _manualExchangeRequest++;
             _manualExchangeInActive = true;
             _manualExchangeFinished = finish;
             _watcher.BeginStart();
         }
 
-        private void FinishManualExchange()
+        /// <summary>
+        /// Only the pass that took the latest request ends it: a request made while a pass runs
+        /// stays for the next pass, which takes the documents sent with it.
+        /// </summary>
+        private void FinishManualExchange(int request)
         {
-            if (_manualExchangeInActive)
+            if (_manualExchangeInActive && request == _manualExchangeRequest)
             {
                 _manualExchangeInActive = false;
                 _manualExchangeFinished?.Invoke();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Net;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Waf.Foundation;
@@ -86,14 +87,16 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
             var current = KIZApp.Instance.CurrentVersion;
             Task.Run(() => SoftwareVersionDescription.Load(url)).ContinueWith(t =>
             {
-                if (t.IsFaulted)
+                // The server answers "not found" when it has no version: there is nothing new.
+                var response = (t.Exception?.InnerException as WebException)?.Response as HttpWebResponse;
+                if (t.IsFaulted && response?.StatusCode != HttpStatusCode.NotFound)
                 {
                     Log.Write("Проверка обновлений", t.Exception);
                     if (report)
                         _notificationService.AddNotify("Проверка обновлений", "Сервер обновлений недоступен.", NotifyLevel.Warning);
                     return;
                 }
-                if (t.Result != null && t.Result.IsNewerThan(current))
+                if (!t.IsFaulted && t.Result != null && t.Result.IsNewerThan(current))
                 {
                     NewVersion = t.Result;
                     _notificationService.AddNotify("Доступна новая версия", t.Result.ToString(), NotifyLevel.Info, TimeSpan.FromMinutes(1));

@@ -178,8 +178,8 @@ namespace Alnotor.RFID.KIZ.WPF.Managers.EntityFramework
 		}
 
 		/// <summary>
-		/// Deleted return positions take their unit back out of stock; new positions add one back
-		/// only when of type Sale.
+		/// New positions add one unit back to stock only when of type Sale; deleted ones of that
+		/// type take it back out.
 		/// </summary>
 		public void SaveSaleReturnDocument(SalesReturnDocument item, IEnumerable<SalesReturnDocumentPosition> deleted)
 		{
@@ -195,7 +195,7 @@ namespace Alnotor.RFID.KIZ.WPF.Managers.EntityFramework
 						var kiz = items.Kiz;
 						item.Positions.Remove(items);
 						_database.SalesReturnDocumentPositions.Remove(items);
-						if (kiz?.Owner?.DressModel != null)
+						if (items.Type == SalesReturnDocumentPositionType.Sale && kiz?.Owner?.DressModel != null)
 						{
 							_remainManager.AddToRemains(kiz.Owner.DressModel, -1, kiz.Owner.Store, kiz, description: "Отмена возврата");
 						}
@@ -217,13 +217,13 @@ namespace Alnotor.RFID.KIZ.WPF.Managers.EntityFramework
 
 		public void DeleteSaleReturnDocument(SalesReturnDocument item)
 		{
-			// Every position, whatever its type, takes one unit from stock on deletion.
+			// Only positions of type Sale added a unit to stock; deletion takes it out again.
 			foreach (var positionItem in item.Positions.ToArray())
 			{
 				var kiz = positionItem.Kiz;
 				item.Positions.Remove(positionItem);
 				_database.SalesReturnDocumentPositions.Remove(positionItem);
-				if (kiz?.Owner?.DressModel != null)
+				if (positionItem.Type == SalesReturnDocumentPositionType.Sale && kiz?.Owner?.DressModel != null)
 				{
 					_remainManager.AddToRemains(kiz.Owner.DressModel, -1, kiz.Owner.Store, kiz, description: "Отмена возврата");
 				}

@@ -314,7 +314,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Moves
 
         /// <summary>
         /// Starts a document from preselected codes. Each line takes the model's regular price and
-        /// the configured VAT rate; these values can be changed later with the price commands.
+        /// its VAT amount; these values can be changed later with the price commands.
         /// </summary>
         internal void ShowAsMain(IEnumerable<KIZEntity> kizList)
         {
@@ -324,7 +324,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Moves
                 {
                     Kiz = kiz,
                     Price = kiz.Owner.DressModel.Price,
-                    Nds = KIZSettings.Instance.NDS
+                    Nds = GetInstance<ISalesManager>().GetNDS(kiz.Owner.DressModel.Price)
                 };
                 var newMovePos = MoveDocumentPositionDataModelFactory.Create(DocumentViewModel, item, true);
                 DocumentViewModel.Positions.Add(newMovePos);

@@ -557,7 +557,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Sales
 
         /// <summary>
         /// Builds an unsaved retail sale from the given codes: one position per code, priced from
-        /// the owning model's Price with the NDS rate from settings. It opens as a dialog instead
+        /// the owning model's Price with its NDS amount. It opens as a dialog instead
         /// of a menu item. PreviousItem is not updated here.
         /// </summary>
         public void NewDocumentAt(Store store, IEnumerable<KIZEntity> kizList)
@@ -577,7 +577,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Sales
                 var position = new SalePosition();
                 position.Kiz = item;
                 position.Price = item.Owner.DressModel.Price;
-                position.Nds = KIZSettings.Instance.NDS;
+                position.Nds = GetInstance<ISalesManager>().GetNDS(position.Price);
                 doc.Positions.Add(position);
             }
             model.Item = doc;

@@ -53,8 +53,8 @@ namespace Alnotor.RFID.KIZ.Tests.Harness
         public IDatabase Database => Kernel.Database;
 
         /// <summary>
-        /// Runs "exchange now" until it has taken the document: the pass that the document's
-        /// creation starts can end a manual exchange begun at the same moment without it.
+        /// Runs "exchange now" until it has taken the document: a pass that has chosen its
+        /// documents the instant before the request takes the request without it.
         /// </summary>
         public void ManualExchange(MarkirovkaExchangeDocument document)
         {

@@ -101,8 +101,8 @@ namespace Alnotor.RFID.KIZ.Tests.Harness
 
         /// <summary>
         /// Waits for the background exchange to bring every sending of the documents to an answer.
-        /// A sending the exchange has not taken yet is sent again with "exchange now": the pass that
-        /// creating it starts can end the manual exchange begun at the same moment without it.
+        /// A sending the exchange has not taken yet is sent again with "exchange now": a pass that
+        /// has chosen its documents the instant before the request takes the request without it.
         /// </summary>
         public void WaitForAnswers(params ICanExchangeWithGism[] documents)
         {

@@ -108,6 +108,10 @@ namespace Alnotor.RFID.KIZ.Tests.Jobs
 
                 Assert.Equal(new[] { GismStand.OtherGln }, local.Select(x => x.GLN));
                 Assert.Equal(new[] { "4600000000039" }, online.Select(x => x.GLN));
+
+                // With the system out of reach the box keeps its local matches only.
+                gism.Kernel.Settings.MarkingServiceUrl = "http://127.0.0.1:1/gism/";
+                Assert.Empty(gism.Kernel.Get<IMarkingWebInteractionService>().GetApplicantsHint(text, KIZApp.Instance.Log));
             }
         }
     }

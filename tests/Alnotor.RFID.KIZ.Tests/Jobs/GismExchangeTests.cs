@@ -42,10 +42,19 @@ namespace Alnotor.RFID.KIZ.Tests.Jobs
         {
             using (var gism = new GismStand())
             {
+                var service = gism.Kernel.Get<IDocumentWhichCanExchangeProcessService>();
                 var session = gism.Ui(() => Session(gism.Database, "RU-430301-AAA0000001"));
+                var second = gism.Ui(() => Session(gism.Database, "RU-430301-AAA0000002"));
 
-                gism.Ui(() => gism.Kernel.Get<IDocumentWhichCanExchangeProcessService>().SendDocument(session));
+                gism.Ui(() =>
+                {
+                    service.SendDocument(session);
+                    // The pass that took the first document waits for the UI meanwhile.
+                    System.Threading.Thread.Sleep(2000);
+                    service.SendDocument(second);
+                });
 
+                Assert.Equal(MarkirovkaExchangeDocumentStates.Sucess, gism.WaitAnswer(second).State);
                 var sent = gism.WaitAnswer(session);
                 Assert.Equal(MarkirovkaExchangeDocumentStates.Sucess, sent.State);
                 Assert.True(sent.ObjectId > 0);

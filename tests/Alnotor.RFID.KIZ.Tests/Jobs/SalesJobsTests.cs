@@ -214,6 +214,10 @@ namespace Alnotor.RFID.KIZ.Tests.Jobs
 
                 Assert.Empty(sales.GetSaleReturnDocuments());
                 Assert.Equal(0, kiz.Owner.MarkedCount);
+
+                // A damaged KIZ did not go back to stock, so deleting its return takes nothing.
+                sales.DeleteSaleReturnDocument(Return(kernel, kiz, damaged: true));
+                Assert.Equal(0, kiz.Owner.MarkedCount);
             }
         }
     }
