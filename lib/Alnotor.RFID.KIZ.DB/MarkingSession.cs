@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Alnotor.RFID.KIZ.DB.Abstract;
@@ -18,7 +19,7 @@ namespace Alnotor.RFID.KIZ.DB
         {
             CreateDateTime = DateTime.Now;
             DocumentType = DocumentType.Marking;
-            MarkingItems = new List<MarkingItem>();
+            MarkingItems = new ObservableCollection<MarkingItem>();
             ExchangeDocuments = new List<MarkirovkaExchangeDocument>();
         }
 

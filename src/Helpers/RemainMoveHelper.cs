@@ -37,11 +37,12 @@ namespace Alnotor.RFID.KIZ.WPF.Helpers
         }
 
         /// <summary>
-        /// The record MarkingPlus makes, so that a KIZ is counted as marked only once.
+        /// The records MarkingPlus and MarkingFromGismPlus make, so that a KIZ is counted as marked
+        /// only once.
         /// </summary>
         public static bool IsMarkingPlus(string description)
         {
-            return description == MarkingPlusText;
+            return description == MarkingPlusText || description == MarkingFromGismPlusText;
         }
 
         /// <summary>

@@ -59,6 +59,11 @@ namespace Alnotor.RFID.KIZ.Tests.Jobs
             Assert.Equal(1, remain.MarkedCount);
             Assert.Same(item, Assert.Single(session.MarkingItems));
             Assert.Equal(1, WarehouseStock.Stored(kernel, c => c.MarkingItems.Count(x => x.KIZEntity.SignNum == SignNum)));
+
+            // MarkingViewModel.MarkingItems, made after the first item, follows the session.
+            var shown = new System.Waf.Applications.SynchronizingCollection<MarkingItem, MarkingItem>(session.MarkingItems, x => x);
+            kernel.Database.DatabaseManagerFactory.MarkingManager.MarkItem(session, remain, WarehouseStock.Kiz(kernel, "RU-430301-AAA0000051"), MarkingItemProductType.Standard);
+            Assert.Equal(2, shown.Count);
         }
 
         [Theory]
@@ -202,6 +207,15 @@ namespace Alnotor.RFID.KIZ.Tests.Jobs
             db.MarkingItems.Remove(item);
             db.SaveChangeAndRejectInvalidChanges(true, false);
             Assert.Equal(1, WarehouseStock.Stored(kernel, c => c.MarkingItems.Count(x => x.KIZEntity.SignNum == SignNum)));
+
+            // A KIZ bound from the marking system ("Привязка КИЗ из ГИСМ") is counted once as well.
+            var bound = WarehouseStock.Kiz(kernel, "RU-430301-AAA0000054");
+            var boundTo = WarehouseStock.Stock(kernel, WarehouseStock.Template(kernel, "Шуба 54-2"), 0, 1);
+            var sync = new GismStokedMarkedKizSyncSession();
+            db.GismStokedMarkedKizSyncSessions.Add(sync);
+            manager.BindKizFromGism(sync, boundTo, bound);
+            manager.AddToMovementsAndSession(session, new MarkingItem(bound, boundTo.DressModel));
+            Assert.Equal(1, boundTo.MarkedCount);
         }
 
         [Theory]
