@@ -122,6 +122,9 @@ namespace Alnotor.RFID.KIZ.WPF.Behaviors
 
         private void Grid_Unloaded(object sender, RoutedEventArgs e)
         {
+            DependencyPropertyDescriptor
+                     .FromProperty(GridViewBase.VisibleColumnsProperty, typeof(GridViewBase))
+                     .RemoveValueChanged(this.AssociatedObject.View, this.View_VisibleColumnsChanged);
             // Each entry becomes "Name;Index|", prefixed to the grid's XML so both live in one
             // string; for example "Price;2|Qty;0|<XtraSerializer...".
             string interr = InternalList.Aggregate("", (string current, KeyValuePair<string, SaveGridColumn> item) => current + (item.Value.Name + ";" + item.Value.VisibleIndex + "|"));
@@ -171,10 +174,11 @@ namespace Alnotor.RFID.KIZ.WPF.Behaviors
 
             #region watch visible changed
 
-            // The handler is added on every load and never removed.
-            DependencyPropertyDescriptor
-                     .FromProperty(GridViewBase.VisibleColumnsProperty, typeof(GridViewBase))
-                     .AddValueChanged(this.AssociatedObject.View, this.View_VisibleColumnsChanged);
+            // The handler is added on every load and removed on unload.
+            var visibleColumnsDescriptor = DependencyPropertyDescriptor
+                     .FromProperty(GridViewBase.VisibleColumnsProperty, typeof(GridViewBase));
+            visibleColumnsDescriptor.RemoveValueChanged(this.AssociatedObject.View, this.View_VisibleColumnsChanged);
+            visibleColumnsDescriptor.AddValueChanged(this.AssociatedObject.View, this.View_VisibleColumnsChanged);
             #endregion
 
            
