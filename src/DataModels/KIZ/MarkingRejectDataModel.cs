@@ -36,6 +36,7 @@ namespace Alnotor.RFID.KIZ.WPF.DataModels.KIZ
                 // Must run after _item is set; RefreshData reads _item.Positions and throws on
                 // null.
                 RefreshData();
+                RaisePropertyChanged("Count");
             }
         }
 

@@ -35,6 +35,7 @@ namespace Alnotor.RFID.KIZ.WPF.DataModels.KIZ
                 // Must run after _item is set, because RefreshData reads _item.Positions; a null
                 // document throws here.
                 RefreshData();
+                RaisePropertyChanged("Count");
             }
         }
 
