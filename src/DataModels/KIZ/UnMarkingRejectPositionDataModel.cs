@@ -114,7 +114,8 @@ namespace Alnotor.RFID.KIZ.WPF.DataModels.KIZ
 		            var emitId = -1;
 		            try
 		            {
-			            emitId = int.Parse(value.EmitOrderId);
+			            if (value != null)
+				            emitId = int.Parse(value.EmitOrderId);
 		            }
 		            catch (Exception e)
 		            {
@@ -123,11 +124,11 @@ namespace Alnotor.RFID.KIZ.WPF.DataModels.KIZ
 
 		            // The first accepted sign fixes the document's order; later signs must match
 		            // it.
-		            if (_docDataModel.EmitId == null)
+		            if (value != null && _docDataModel.EmitId == null)
 		            {
 			            _docDataModel.EmitId = emitId;
 		            }
-		            else if (_docDataModel.EmitId != emitId)
+		            else if (value != null && _docDataModel.EmitId != emitId)
 		            {
 			            messagingService.ShowWarning($"КИЗ №{value.SignNum} имеет номер заявки {emitId}," +
 			                                         $" а в документе используется заявка номер {_docDataModel.EmitId}." +
