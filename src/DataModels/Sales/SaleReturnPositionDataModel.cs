@@ -84,6 +84,7 @@ namespace Alnotor.RFID.KIZ.WPF.DataModels.Sales
 
                 RaisePropertyChanged(() => ReturnType);
                 RaisePropertyChanged(() => NewKizString);
+                RaisePropertyChanged(() => RequiredRemarking);
                 RaisePropertyChanged(() => IsDateRight);
             }
         }
@@ -98,6 +99,7 @@ namespace Alnotor.RFID.KIZ.WPF.DataModels.Sales
 
                 RaisePropertyChanged(() => ReturnType);
                 RaisePropertyChanged(() => NewKizString);
+                RaisePropertyChanged(() => RequiredRemarking);
                 RaisePropertyChanged(() => IsKizDamaged);
             }
         }
