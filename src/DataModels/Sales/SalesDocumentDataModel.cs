@@ -44,6 +44,7 @@ namespace Alnotor.RFID.KIZ.WPF.DataModels.Sales
             // The store may change only while the document has no lines, so every change to the
             // collection re-raises CanChangeStore.
             RaisePropertyChanged(() => CanChangeStore);
+            RaisePropertyChanged(nameof(Count));
         }
 
         public bool IsNew
@@ -168,7 +169,9 @@ namespace Alnotor.RFID.KIZ.WPF.DataModels.Sales
             {
                 if (_positions == value)
                     return;
+                _positions.CollectionChanged -= _positions_CollectionChanged;
                 _positions = value;
+                _positions.CollectionChanged += _positions_CollectionChanged;
                 RaisePropertyChanged(nameof(Count));
                 RaisePropertyChanged(nameof(CanChangeStore));
                 RaisePropertyChanged(nameof(Positions));
