@@ -199,7 +199,9 @@ public class SalesReturnDocumentDataModel : DataModel
         {
             if (Equals(_positions, value))
                 return;
+            _positions.CollectionChanged -= _positions_CollectionChanged;
             _positions = value;
+            _positions.CollectionChanged += _positions_CollectionChanged;
             RaisePropertyChanged(nameof(CanChangeStore));
             RaisePropertyChanged(nameof(Count));
             RaisePropertyChanged(nameof(this.RequiredRemarking));
@@ -268,6 +270,8 @@ public class SalesReturnDocumentDataModel : DataModel
         Description = Item.Description;
         CreateDateTime = Item.CreateDateTime;
         this.RaisePropertyChanged(() => CanChangeStore);
+        RaisePropertyChanged(nameof(Count));
+        RaisePropertyChanged(nameof(CanEdit));
     }
 
     /// <summary>
