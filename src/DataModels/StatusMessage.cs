@@ -1,7 +1,8 @@
 /*
  * Holds the single status line shown to the user, with a message text and a StatusType, and
  * notifies the view whenever either one changes. The Set overloads format the message with
- * string.Format and then set the type, and Reset clears it back to an empty Info state.
+ * string.Format (only when arguments are given) and then set the type, and Reset clears it back
+ * to an empty Info state.
  */
 using System;
 using System.ComponentModel;
@@ -19,8 +20,7 @@ namespace Alnotor.RFID.KIZ.WPF.DataModels
 
     public StatusMessage(string message)
     {
-      // The message is treated as a format string even with no arguments, so a literal brace in it
-      // makes string.Format throw FormatException.
+      // With no arguments the message is used as given, so a literal brace in it is kept.
       Set(message);
     }
 
@@ -61,16 +61,16 @@ namespace Alnotor.RFID.KIZ.WPF.DataModels
 
     public void Set(string message, params object[] args)
     {
-      // Setting Message directly skips formatting; the Set overloads always format, and this
-      // overload also resets the type to Info.
-      Message = string.Format(message, args);
+      // Setting Message directly skips formatting; this overload formats only when arguments are
+      // given, and also resets the type to Info.
+      Message = args == null || args.Length == 0 ? message : string.Format(message, args);
       StatusType = StatusType.Info;
     }
 
     public void Set(StatusType statusType, string message, params object[] args)
     {
       // The message is assigned before the type, so listeners see Message change first.
-      Message = string.Format(message, args);
+      Message = args == null || args.Length == 0 ? message : string.Format(message, args);
       StatusType = statusType;
     }
 
