@@ -29,7 +29,7 @@ namespace Alnotor.RFID.KIZ.WPF.DatabaseFixer.Fixes
         {
             get
             {
-                return _manager.Database.Countries.OfType<object>();
+                return _manager.Database.FurTypes.OfType<object>();
             }
         }
 
@@ -67,8 +67,8 @@ namespace Alnotor.RFID.KIZ.WPF.DatabaseFixer.Fixes
                         {
                             if (element != null && !string.IsNullOrEmpty(element.Trim()))
                             {
-                                // Lookup ignores case and outer spaces; new types added in this
-                                // run may not be found by this query until saved.
+                                // Lookup ignores case and outer spaces; it searches the loaded
+                                // types, so types added in this run are found and removed ones are not.
                                 var found = mgr.Database.FurTypes.FirstOrDefault(x => ((x.Name ?? "").Trim().ToUpperInvariant() == element.Trim().ToUpperInvariant()));
                                 if (found == null)
                                 {

@@ -29,9 +29,8 @@ namespace Alnotor.RFID.KIZ.WPF.DatabaseFixer.Fixes
         {
             get
             {
-                // Lists countries, not label names; DoFix ignores Items and SelectedItems and
-                // always works on every label name.
-                return _manager.Database.Countries.OfType<object>();
+                // DoFix ignores Items and SelectedItems and always works on every label name.
+                return _manager.Database.LabelNames.OfType<object>();
             }
         }
 
