@@ -59,7 +59,7 @@ namespace Alnotor.RFID.KIZ.WPF.DatabaseFixer.Fixes
                         var others = item.OtherFurs.ToList();
                         foreach (string fur in furs)
                         {
-                            if (fur != (furs[0] ?? "").Trim() && !others.Any(x => x.Name == (fur ?? "").Trim()))
+                            if ((fur ?? "").Trim() != (furs[0] ?? "").Trim() && !others.Any(x => x.Name == (fur ?? "").Trim()))
                             {
                                 others.Add(new FixedItem
                                 {
