@@ -13,6 +13,8 @@ namespace Alnotor.RFID.KIZ.WPF.Helpers
     /// </summary>
     public static class AppMigrator
     {
+        private static string failedBeforeLoading;
+
         public static void DoBeforeLoading()
         {
             // Passing false here means migrations are recorded as done only after the
@@ -43,6 +45,9 @@ namespace Alnotor.RFID.KIZ.WPF.Helpers
 
             foreach (var migration in migrations)
             {
+                if (setDone && migration.Name == failedBeforeLoading)
+                    return;
+
                 IAppMigration newMigration = Activator.CreateInstance(migration) as IAppMigration;
 
                 try
@@ -60,6 +65,8 @@ namespace Alnotor.RFID.KIZ.WPF.Helpers
                 }
                 catch (Exception ex)
                 {
+                    if (!setDone)
+                        failedBeforeLoading = migration.Name;
                     string str = "Ошибка при миграции приложения [" + migration.Name + "]";
                     KIZApp.Instance.Log.Write(str, ex);
                     System.Windows.MessageBox.Show(str + " : " + ex.Message);
