@@ -39,6 +39,9 @@ namespace Alnotor.RFID.KIZ.WPF.Managers.EntityFramework
                 dressModelTemplate.IsHide = false;
                 database.SaveChanges();
                 database.FilteredDressModelTemplates.Refresh();
+
+                // Models are told that their list changed, since restoring a template affects them.
+                _databaseManagerFactory.DressModelManager.RaiseDressModelListChange();
             }
         }
     }
