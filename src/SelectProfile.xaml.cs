@@ -195,7 +195,7 @@ namespace Alnotor.RFID.KIZ.WPF
                 return;
 
             // A hidden profile loses its whole folder after confirmation, and a failed delete is
-            // ignored; a listed profile, or a hidden one when the question is declined, takes the
+            // reported; a listed profile, or a hidden one when the question is declined, takes the
             // else branch, which drops the key and turns ShowDeleted off.
             if(AppInstances.Instance.Instances.FirstOrDefault(x => x == SelectedValue) == null
                && ViewModelLocator.Instance.Get<IMessageService>().ShowYesNoQuestion("Будут удалены все данные этого профиля, вы уверены?"))
@@ -203,8 +203,9 @@ namespace Alnotor.RFID.KIZ.WPF
                 try
                 {
                     Directory.Delete(System.IO.Path.Combine(KIZApp.Instance.AppDataFolder, SelectedValue), true);
-                } catch
+                } catch (System.Exception ex)
                 {
+                    ViewModelLocator.Instance.Get<IMessageService>().ShowError("Не удалось удалить данные профиля: " + ex.Message);
                 }
             }
             else
