@@ -208,10 +208,9 @@ namespace Alnotor.RFID.KIZ.WPF.Services
                         var errors = rowSheet.Check();
                         if (errors.Count > 0)
                 {
-                            // Row numbers are reported from 1. The seed ";" is put in front, and
-                            // item values are joined with no separator between them.
-                            the_out.WriteLine("Ошибка при импорте {0} строки: {1}", i+1, errors.Aggregate(";",
-                                (current, item) => current + item.Value));
+                            // Row numbers are reported from 1. The messages are joined with "; "
+                            // between them.
+                            the_out.WriteLine("Ошибка при импорте {0} строки: {1}", i+1, string.Join("; ", errors.Select(item => item.Value)));
                         }
                         else {
                             // Persists this row at once, because DataRowToDressModel calls
@@ -456,8 +455,9 @@ namespace Alnotor.RFID.KIZ.WPF.Services
                 //пробуем извлечь GTIN из сообщения и если длина GTIN 13 символов, возвращаем, иначе null
                 processResult = processResult.Replace("Такая упаковка уже есть:", "").Trim();
                 // After the prefix is removed, the second space-separated word of the message is
-                // taken as the GTIN.
-                string gtin = processResult.Split(new char[] { ' ' })[1].Trim();
+                // taken as the GTIN, or the only word when there is just one.
+                string[] words = processResult.Split(new char[] { ' ' });
+                string gtin = (words.Length > 1 ? words[1] : words[0]).Trim();
 
                 // Only 13 digits are accepted.
                 if (gtin.Length == 13 && Regex.IsMatch(gtin, "^[0-9]+$")) 
