@@ -186,9 +186,8 @@ namespace Alnotor.RFID.KIZ.WPF.Services
                         if (errors.Count > 0)
                         {
                             // Row numbers in messages are 1-based within the loaded data, not
-                            // Excel row numbers. Aggregate starts from ";" and joins the messages
-                            // without any separator between them.
-                            sw.WriteLine("Ошибка при импорте {0} строки: {1}", i + 1, errors.Aggregate(";", (current, item) => (current + item.Value)));
+                            // Excel row numbers. The messages are joined with "; " between them.
+                            sw.WriteLine("Ошибка при импорте {0} строки: {1}", i + 1, string.Join("; ", errors.Select(item => item.Value)));
                         }
                         else
                         {
@@ -440,9 +439,9 @@ namespace Alnotor.RFID.KIZ.WPF.Services
             {
 
                 proccesResult = proccesResult.Replace("Такая упаковка уже есть:", "").Trim();
-                // Throws IndexOutOfRangeException when the rest of the reply has no space.
-                // SilentImportFillGTIN does not catch it.
-                var regularPattern = proccesResult.Split(' ')[1].Trim();
+                // When the rest of the reply has no second word, the pattern is empty and no
+                // GTIN is returned.
+                var regularPattern = (proccesResult.Split(' ').ElementAtOrDefault(1) ?? "").Trim();
                 // Accepts exactly 13 ASCII digits.
                 if (regularPattern.Length == 13 && Regex.IsMatch(regularPattern, "^[0-9]+$"))
                 {
