@@ -244,8 +244,10 @@ namespace Alnotor.RFID.KIZ.WPF.Services
                     Notify(notifyErrorHeader, MessageTerms.DocSave, NotifyLevel.OK);
                     return true;
                 }
-                catch
+                catch (Exception exc)
                 {
+                    SingletonBase<KIZApp>.Instance.Log.Write(exc);
+                    _database.MarkingSessions.Remove(session);
                     Notify(notifyErrorHeader, MessageTerms.DocNotSave, NotifyLevel.Error);
                 }
             }
