@@ -387,7 +387,7 @@ namespace Alnotor.RFID.KIZ.WPF.Services
 				//проверка, может, документ был уже обработан
 				if (this._database.IncomingMoveDocuments.Any(x => x.OrderId == orderId)) //уже есть в базе
 				{
-					return false; //отменяем обработку
+					return true; //отменяем обработку
 				}
 				
 				var moveOrder = xDoc.Element("move_order");
@@ -470,18 +470,21 @@ namespace Alnotor.RFID.KIZ.WPF.Services
 					// ищем перемещение, созданное/обработанное по этому документу
 					var moveDoc = this._database.MoveDocuments.FirstOrDefault(d => d.LastExchangeDocument_DocID == markingExchangeDoc.DocID);
 
-					//освобождаем хранимые остатки КИЗов
-					foreach (MovePosition p in moveDoc.Positions)
+					if (moveDoc != null)
 					{
-						KIZEntity si = p.Kiz;
-						if (si?.Owner?.DressModel != null)
+						//освобождаем хранимые остатки КИЗов
+						foreach (MovePosition p in moveDoc.Positions)
 						{
-							// Each cancelled tag returns one unit to its owner's store remains.
-							this._remainsManager.AddToRemains(si.Owner.DressModel, 1, si.Owner.Store, si, false, "Отмена отгрузки получателем в ГИСМ");
+							KIZEntity si = p.Kiz;
+							if (si?.Owner?.DressModel != null)
+							{
+								// Each cancelled tag returns one unit to its owner's store remains.
+								this._remainsManager.AddToRemains(si.Owner.DressModel, 1, si.Owner.Store, si, false, "Отмена отгрузки получателем в ГИСМ");
+							}
 						}
-					}
 
-					moveDoc.CanceledByReceiverAtGism = true;
+						moveDoc.CanceledByReceiverAtGism = true;
+					}
 				}
 
 				this._database.SaveChanges();
