@@ -111,6 +111,7 @@ namespace Alnotor.RFID.KIZ.WPF.Services
                     _messageService.ShowError(errorDescription);
 
                 KIZApp.Instance.Log.Write(errorDescription, e);
+                reader?.Dispose();
                 return null;
             }
 
