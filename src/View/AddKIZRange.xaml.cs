@@ -64,6 +64,10 @@ namespace Alnotor.RFID.KIZ.WPF.View
                     {
                         e.CanExecute = false;
                     }
+                    if (cbKIZType.SelectedIndex < 0)
+                    {
+                        e.CanExecute = false;
+                    }
 
                     return;
                 }
