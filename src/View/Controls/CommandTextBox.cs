@@ -64,6 +64,7 @@ namespace Alnotor.RFID.KIZ.WPF.View.Controls
         protected override void OnTouchDown(TouchEventArgs e)
         {
             RaiseCommand();
+            e.Handled = true;
 
             base.OnTouchDown(e);
         }
