@@ -55,6 +55,7 @@ namespace Alnotor.RFID.KIZ.WPF.View.Controls
         private List<Organization> allOrganisations;
         private string _textForSearch = string.Empty;
         private ManualResetEvent _resetEvent = new ManualResetEvent(false);
+        private CancellationTokenSource _hintsCancellation;
 
         #endregion Поля
 
@@ -66,6 +67,7 @@ namespace Alnotor.RFID.KIZ.WPF.View.Controls
             this.cbx.ItemsSource = itemsSource;
 
             this.Unloaded += OrganizationComboBox_Unloaded;
+            this.Loaded += OrganizationComboBox_Loaded;
 
             StartGetHintsThread();
             
@@ -91,8 +93,17 @@ namespace Alnotor.RFID.KIZ.WPF.View.Controls
             }
         }
 
+        private void OrganizationComboBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (_hintsCancellation.IsCancellationRequested)
+            {
+                StartGetHintsThread();
+            }
+        }
+
         private void OrganizationComboBox_Unloaded(object sender, RoutedEventArgs e)
         {
+            _hintsCancellation.Cancel();
             var database = ViewModelLocator.Instance.GetInstance<IDatabase>();
             ((INotifyCollectionChanged) database.Organizations)
                 .CollectionChanged -= Organizations_CollectionChanged;
@@ -104,7 +115,8 @@ namespace Alnotor.RFID.KIZ.WPF.View.Controls
 
         private void StartGetHintsThread()
         {
-            ThreadPool.QueueUserWorkItem(GetHints);
+            _hintsCancellation = new CancellationTokenSource();
+            ThreadPool.QueueUserWorkItem(GetHints, _hintsCancellation.Token);
         }
 
         #region Зависимые свойства
@@ -134,12 +146,17 @@ namespace Alnotor.RFID.KIZ.WPF.View.Controls
 
         public void GetHints(object o)
         {
+            CancellationToken token = o is CancellationToken ? (CancellationToken) o : CancellationToken.None;
             while (!Dispatcher.HasShutdownStarted)
             {
                 // The event is reset right after waking, so the next pass waits for a new
                 // keystroke; keys pressed during a search set it again, and only the latest
                 // _textForSearch is read.
-                _resetEvent.WaitOne();
+                WaitHandle.WaitAny(new[] { _resetEvent, token.WaitHandle });
+                if (token.IsCancellationRequested)
+                {
+                    return;
+                }
                 _resetEvent.Reset();
                 string text = _textForSearch;
 
