@@ -77,6 +77,7 @@ namespace Alnotor.RFID.KIZ.WPF.View.Controls
                 _childCloseSended = true;
                 e.Handled = true;
                 ApplicationCommands.Close.Execute(e.Parameter, Content as IInputElement);
+                _childCloseSended = false;
             }
             else
             {
