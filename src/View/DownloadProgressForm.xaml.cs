@@ -35,6 +35,14 @@ namespace Alnotor.RFID.KIZ.WPF.View
         private bool complited;
         protected override void OnClosing(CancelEventArgs e)
         {
+            if (_wc != null)
+            {
+                _wc.DownloadFileCompleted -= wc_DownloadFileCompleted;
+                _wc.DownloadProgressChanged -= wc_DownloadProgressChanged;
+                _wc.CancelAsync();
+                _wc.Dispose();
+                _wc = null;
+            }
             DialogResult = complited;
             base.OnClosing(e);
         }
