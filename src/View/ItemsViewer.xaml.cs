@@ -38,6 +38,12 @@ namespace Alnotor.RFID.KIZ.WPF.View
             DBAdding = true;
             InitializeComponent();
             CreateDressModelTemplateViewModel.ObjectCheckable.CheckedChanged += new EventHandler(ColorCheckable_CheckedChanged);
+            Loaded += (s, e) =>
+            {
+                CreateDressModelTemplateViewModel.ObjectCheckable.CheckedChanged -= new EventHandler(ColorCheckable_CheckedChanged);
+                CreateDressModelTemplateViewModel.ObjectCheckable.CheckedChanged += new EventHandler(ColorCheckable_CheckedChanged);
+            };
+            Unloaded += (s, e) => CreateDressModelTemplateViewModel.ObjectCheckable.CheckedChanged -= new EventHandler(ColorCheckable_CheckedChanged);
         }
 
         /// <summary>
