@@ -100,6 +100,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
 		private readonly IMessageService _messageService;
 		private readonly INotificationService _notifyService;
 		private Action<DressModelTemplate> _selectAfter;
+		private DressModelTemplate _savedModel;
 
 		public CreateDressModelTemplateViewModel(ICreateDressModelTemplate view, IDatabase databaseService,
 			IShowContentService showContentService, IMessageService messageService, INotificationService notifyService)
@@ -1162,15 +1163,16 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
 		public ICollection<RemainsDataModel> Remains => _remains;
 
 		/// <summary>
-		/// This overload opens the dialog for a new template. It returns _editModel, which is null
-		/// after a successful Save because Save resets it.
+		/// This overload opens the dialog for a new template. It returns the template stored by a
+		/// successful Save, otherwise _editModel.
 		/// </summary>
 		internal DressModelTemplate ShowDialog(object owner, Action<DressModelTemplate> selectAfter)
 		{
 			_selectAfter = selectAfter;
 			IsDialog = true;
+			_savedModel = null;
 			((IDialogView)ViewCore).ShowDialog(owner);
-			return _editModel;
+			return _savedModel ?? _editModel;
 		}
 
 		internal void ShowDialog(object view, DressModelTemplate dressModelTemplate, Action<DressModelTemplate> selectAfter = null)
@@ -1363,6 +1365,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
 				_selectAfter?.Invoke(_editModel);
                 // Clearing _editModel makes IsNew true again. A later Save on this instance
                 // creates a new template instead of overwriting the one just saved.
+                _savedModel = _editModel;
                 _editModel = null;
 				return true;
 			}
