@@ -125,15 +125,14 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
         }
 
         /// <summary>
-        /// Возвращает true, если переданная дата раньше сегодняшнего дня.
+        /// Возвращает true, если с переданной даты прошло больше суток.
         /// </summary>
-        /// <param name="dateTime">Дата, которую надо сравнить с сегодняшним днём.</param>
-        /// <returns>True - если переданная дата раньше сегодняшнего дня.</returns>
+        /// <param name="dateTime">Дата, которую надо сравнить с текущим временем.</param>
+        /// <returns>True - если с переданной даты прошло больше суток.</returns>
         private bool IsDateOut(DateTime dateTime)
         {
-            // Compares calendar days, not 24 hours: a document sent at 23:50 counts as out at
-            // 00:00 the next day, ten minutes later.
-            return DateTime.Now.Date > dateTime.Date;
+            // Compares elapsed time against 24 hours, not calendar days.
+            return DateTime.Now - dateTime > TimeSpan.FromDays(1);
         }
 
         private void AttachMarkingExchangeServiceEvents()
