@@ -719,8 +719,9 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
 
             this.MarkingRest = markingRest;
             this.ProductType = productType;
-            // The model filter is cleared, but the stock cache is not reset here.
+            // The model filter is cleared and the stock cache is reset here.
             _modelFilter = null;
+            _remainsCache = null;
 
             // Runs before the window is shown, so a choice made in the prompt already affects this
             // session.
@@ -831,30 +832,36 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
             // Blocks the send prompt in OnClose, which the Close call below would otherwise
             // trigger.
             _sendToGism = true;
-            
-            if (MarkingHelper.GtinWasNewButUserWantSendNowMarkingDocument(_markingSession))
+            try
             {
-
-                string filePath = MarkingHelper.ExportXml(_markingSession);
-                // Sending goes ahead only if the export file really exists. The server receives
-                // the file's text, not the in-memory session.
-                if (File.Exists(filePath))
+            
+                if (MarkingHelper.GtinWasNewButUserWantSendNowMarkingDocument(_markingSession))
                 {
-                    // When already closing, the view is not closed again.
-                    if (!_onClose)
-                        this.ViewCore.Close();
 
-                    string xmlData = File.ReadAllText(filePath);
-                    this.GetInstance<ProcessGtinOnlineViewModel>().SendDocToGISM(xmlData, _markingSession);
-                    this.GetInstance<DocsExchangeViewForGISMViewModel>().ShowTrainDialog(_markingSession);
-                }
-                else
-                {
-                    _messageService.ShowError("Ошибка при экспорте - файл не создан");
+                    string filePath = MarkingHelper.ExportXml(_markingSession);
+                    // Sending goes ahead only if the export file really exists. The server receives
+                    // the file's text, not the in-memory session.
+                    if (File.Exists(filePath))
+                    {
+                        // When already closing, the view is not closed again.
+                        if (!_onClose)
+                            this.ViewCore.Close();
+
+                        string xmlData = File.ReadAllText(filePath);
+                        this.GetInstance<ProcessGtinOnlineViewModel>().SendDocToGISM(xmlData, _markingSession);
+                        this.GetInstance<DocsExchangeViewForGISMViewModel>().ShowTrainDialog(_markingSession);
+                    }
+                    else
+                    {
+                        _messageService.ShowError("Ошибка при экспорте - файл не создан");
                    
+                    }
                 }
             }
-            _sendToGism = false;
+            finally
+            {
+                _sendToGism = false;
+            }
         }
 
         private void SelectRemain(RemainsItemForMarkingDataModel selected)
@@ -1031,6 +1038,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
                 if (_markingSession == value) return;
 
                 _markingSession = value;
+                _markingItems = null;
                 RaisePropertyChanged(() => MarkingItems);
                 RaisePropertyChanged(() => PrintingLabels);
 
@@ -1072,7 +1080,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
 
         /// <summary>
         /// Called after every write and filter change. It refreshes the lists and re-evaluates the
-        /// export and print commands, because both depend on the session and its items.
+        /// export, send and print commands, because they depend on the session and its items.
         /// </summary>
         private void RaiseUpdatesAfterWrite()
         {
@@ -1080,6 +1088,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
             RaisePropertyChanged(() => KIZes);
             RaisePropertyChanged(() => MarkingItems);
             ExportXmlCommand.RaiseCanExecuteChanged();
+            SendToGISMCommand.RaiseCanExecuteChanged();
             PrintAllLabelsCommand.RaiseCanExecuteChanged();
         }
 
