@@ -156,6 +156,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
       // Resets Result to false before showing, so closing the window without either command yields
       // false rather than a value from an earlier call.
       Result = false;
+      UserAgrees = false;
       OkText = okText;
       CancelText = cancelText;
       this.Title = title;
