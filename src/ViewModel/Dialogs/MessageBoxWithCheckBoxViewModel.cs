@@ -158,6 +158,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
     public Boolean? ShowDialog(object owner,  String title, String message, String okText, String cancelText)
     {
       Result = false;
+      UserAgrees = false;
       Message = message;
       OkText = okText;
       CancelText = cancelText;
