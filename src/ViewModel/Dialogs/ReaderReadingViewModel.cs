@@ -80,6 +80,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
         {
             ViewCore.Loaded -= ViewCore_Loaded;
             ViewCore.Unloaded -= ViewCore_Unloaded;
+            Stop(false, false);
         }
 
         void TagReaded(RfidTag tag)
@@ -245,7 +246,10 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
             {
                 _inReadringState = true;
                 if (!_rfidService.StartRead(TagReaded, false))
+                {
+                    _inReadringState = false;
                     Finish(false);
+                }
             }
         }
 
