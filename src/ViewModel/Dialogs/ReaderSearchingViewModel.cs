@@ -44,6 +44,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
         public ReaderDataModel Search(System.Waf.Applications.IView owner, bool silent)
         {
             _silent = silent;
+            _interrupted = false;
             ThreadPool.QueueUserWorkItem(SearchingAsync);
             ViewCore.ShowDialog(owner);
             return _result;
@@ -53,13 +54,14 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
         private void SearchingAsync(object state)
         {
             // Checked once without the lock and again inside it; a second queued search that loses
-            // the race returns without searching or closing its dialog.
+            // the race closes its dialog and returns without searching.
             if (!_inSearchingState)
             {
                 lock (_lockObj)
                 {
                     if (_inSearchingState)
                     {
+                        ViewCore.Dispatcher.BeginInvoke(new Action(() => ViewCore.Close()));
                         return;
                     }
 
@@ -69,16 +71,23 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
                     ViewCore.Dispatcher.BeginInvoke(new Action(SearchingEnd));
                 }
             }
+            else
+            {
+                ViewCore.Dispatcher.BeginInvoke(new Action(() => ViewCore.Close()));
+            }
         }
 
         private void SearchingEnd()
         {
             // Silent mode suppresses only the error message; the dialog is still closed.
-            if (_result == null && !_silent)
+            if (!_interrupted)
             {
-                _messageService.ShowError(ViewCore, "Считыватели не найдены");
+                if (_result == null && !_silent)
+                {
+                    _messageService.ShowError(ViewCore, "Считыватели не найдены");
+                }
+                ViewCore.Close();
             }
-            ViewCore.Close();
             // Cleared on the UI thread after the close, which lets the next search start.
             _inSearchingState = false;
         }
@@ -98,15 +107,18 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
             }
         }
 
+        private bool _interrupted;
+
         /// <summary>
         /// Ends the dialog early; the background lookup is not stopped and may still set _result
         /// afterwards.
         /// </summary>
         private void Interrupt()
         {
-            if (_inSearchingState)
+            if (_inSearchingState && !_interrupted)
             {
-                SearchingEnd();
+                _interrupted = true;
+                ViewCore.Close();
             }
         }
 
