@@ -487,6 +487,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Dialogs
         {
             //искдючает утечку памяти, дальше вероятнее всего память высвободится GC
             ViewCore.Closed -= View_Closed;
+            _continue = false;
             StopReading();
         }
 
