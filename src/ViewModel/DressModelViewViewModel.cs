@@ -206,35 +206,48 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
 
         private void NewRfidTag(ReadingResult obj)
         {
-            // Any pending clear is cancelled first so the new reading gets its full display time.
-            StopTimer();
-            ReadingResult = obj;
-            this.RaisePropertyChanged(() => ReadingResult);
-            this.RaisePropertyChanged(() => ModelName);
-            this.RaisePropertyChanged(() => KIZ);
-
-            if (IsAutoClear)
+            lock (_timerLock)
             {
-                // The delay is always 5 seconds (5 * 1000 = 5000 ms); the Interval property is not
-                // read here.
-                var interval = 5;
-                Timer = new Timer { Interval = interval * 1000 };
-                Timer.Elapsed += TimerElapsed;
-                Timer.Start();
+                // Any pending clear is cancelled first so the new reading gets its full display time.
+                StopTimer();
+                ReadingResult = obj;
+                this.RaisePropertyChanged(() => ReadingResult);
+                this.RaisePropertyChanged(() => ModelName);
+                this.RaisePropertyChanged(() => KIZ);
+
+                if (IsAutoClear)
+                {
+                    // The delay is taken from the Interval property in seconds; 5 seconds is used
+                    // when it is not a positive whole number.
+                    var interval = 5;
+                    int parsed;
+                    if (int.TryParse(Interval, out parsed) && parsed > 0)
+                    {
+                        interval = parsed;
+                    }
+                    Timer = new Timer { Interval = interval * 1000.0 };
+                    Timer.Elapsed += TimerElapsed;
+                    Timer.Start();
+                }
             }
         }
 
         private void StopTimer()
         {
-            if (Timer != null)
+            lock (_timerLock)
             {
-                Timer.Stop();
-                // The handler is detached before dropping the timer so a stopped timer keeps no
-                // reference to this view model.
-                Timer.Elapsed -= TimerElapsed;
-                Timer = null;
+                if (Timer != null)
+                {
+                    Timer.Stop();
+                    // The handler is detached before dropping the timer so a stopped timer keeps no
+                    // reference to this view model.
+                    Timer.Elapsed -= TimerElapsed;
+                    Timer = null;
+                }
             }
         }
+
+        private readonly object _timerLock = new object();
 
         internal Timer Timer;
 
@@ -243,9 +256,17 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
         /// </summary>
         private void TimerElapsed(object sender, ElapsedEventArgs e)
         {
-            // Stopping first makes the clear a one-shot instead of repeating every interval.
-            StopTimer();
-            ReadingResult = null;
+            lock (_timerLock)
+            {
+                if (!object.ReferenceEquals(sender, Timer))
+                {
+                    return;
+                }
+
+                // Stopping first makes the clear a one-shot instead of repeating every interval.
+                StopTimer();
+                ReadingResult = null;
+            }
             this.RaisePropertyChanged(() => ReadingResult);
             this.RaisePropertyChanged(() => ModelName);
             this.RaisePropertyChanged(() => KIZ);
