@@ -357,11 +357,12 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
         }
 
         /// <summary>
-        /// CurrentInstance has to be selected first. If it is null, this line throws before the try
-        /// block in ExportAt, so the error is not shown to the user.
+        /// CurrentInstance has to be selected first; without one nothing is exported.
         /// </summary>
         private void ExportToMobilSmarts()
         {
+            if (CurrentInstance == null)
+                return;
             var exportController = new ExportToMobileSmartsService();
             exportController.DbId = CurrentInstance.Id;
             ExportAt(exportController);
@@ -388,6 +389,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
             }
             catch (Exception e)
             {
+                CanExport = true;
                 ViewModelLocator.Instance.Get<IMessageService>().ShowError(ViewCore, e.Message);
             }
             finally
