@@ -57,7 +57,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
             Title = "Импорт моделей из Excel файла";
 
             ImportCommand = new RelayCommand(Import);
-            LoadCommand = new RelayCommand(Load);
+            LoadCommand = new RelayCommand(() => ShowDialog(null));
             AddCommand = new RelayCommand(Add);
             _database = ViewModelLocator.Instance.Database;
 
@@ -407,7 +407,10 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
                                 {
                                     innerErrors++;
                                     SetStatus(viewRow, "Не удалось однозначно определить модель");
-                                    viewRow.Row.SetColumnError(0, "Модель найдена по GTIN, но в БД модель не найдена!");
+                                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                                    {
+                                        viewRow.Row.SetColumnError(0, "Модель найдена по GTIN, но в БД модель не найдена!");
+                                    }));
                                     continue;
                                 }
                             }
