@@ -110,6 +110,12 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.KIZ
                     {
                         _deletedPositionList = new List<KIZEntity>();
                     }
+                    // A row added in this session was never written off, so it is only dropped
+                    // from the added list.
+                    if (position.IsNew && _addedPositionList != null && _addedPositionList.Remove(position.Item))
+                    {
+                        return;
+                    }
                     // The removed code is recorded so that the next save returns it to stock.
                     _deletedPositionList.Add(position.Item.Kiz);
                 }
@@ -259,6 +265,8 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.KIZ
             if (!DocumentViewModel.IsNew)
             {
                 DocumentViewModel.RollBack();
+                _addedPositionList = null;
+                _deletedPositionList = null;
             }
             Parent.Parent.MenuFavoriteItem.Select(Parent.Parent.PreviousItem);
             Parent.Parent.ActiveItem = Parent.Parent.PreviousItem;
