@@ -95,6 +95,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
         void SelectedRows_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             RaisePropertyChanged("IsSelection");
+            RaisePropertyChanged("CanExecSale");
             RaiseCanExec();
         }
 
