@@ -388,6 +388,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Moves
                 // resolve, KIZ stays null and the line is dropped instead of being added empty.
                 if (newMovePos.KIZ != null)
                     DocumentViewModel.Positions.Add(newMovePos);
+                RaisePropertyChanged(() => AllowEditingTurnoverType);
             }
         }
 
@@ -420,6 +421,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Moves
             newMovePos.KIZString = obj;
             if (newMovePos.KIZ != null)
                 DocumentViewModel.Positions.Add(newMovePos);
+            RaisePropertyChanged(() => AllowEditingTurnoverType);
         }
 
         /// <summary>
