@@ -112,9 +112,8 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
 			var db = ViewModelLocator.Instance.GetInstance<IDatabase>();
 			var ordsEnumerable = db.Organizations;
 
-			// Keys on GLN, so two stored organizations with the same GLN make ToDictionary throw
-			// here, before the waiting dialog starts and outside the try below.
-			var organizationsDictionary = db.Organizations.ToDictionary(x => x.GLN);
+			// Keys on GLN; when two stored organizations share a GLN, the first one is kept.
+			var organizationsDictionary = db.Organizations.GroupBy(x => x.GLN).ToDictionary(g => g.Key, g => g.First());
 			var newOrganizations = new List<Organization>();
 
 			ViewModelLocator.Instance.GetInstance<IWaitingService>().Run(
@@ -153,6 +152,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
 						{
 							organization = ApplicantsFactory.Create(organizationFromGism);
 							newOrganizations.Add(organization);
+							organizationsDictionary[gln] = organization;
 						}
 					}
 
