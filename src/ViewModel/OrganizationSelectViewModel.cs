@@ -169,6 +169,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
                 return;
             }
 
+            this.SelectedOrg = org;
             this.DialogResult = true;
             ViewCore.Close();
         }
