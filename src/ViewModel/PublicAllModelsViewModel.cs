@@ -50,9 +50,12 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
             // rows are selected below.
             this.Date = DateTime.Now;
             this.SelectedRows.Clear();
-            // All rows start selected; with no template table Lines is null and this line would
-            // throw.
-            this.SelectedRows.AddRange(this.Lines.DefaultView.Cast<DataRowView>());
+            // All rows start selected; with no template table Lines is null and nothing is
+            // selected.
+            if (this.Lines != null)
+            {
+                this.SelectedRows.AddRange(this.Lines.DefaultView.Cast<DataRowView>());
+            }
         }
 
         #region Form fields
