@@ -182,16 +182,20 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Sales
             var fav = FavoriteItems.FirstOrDefault(x => x.Id == id);
             if (fav != null)
                 FavoriteItems.Remove(fav);
+            RaisePropertyChanged(() => IsRecentVisible);
+            RaisePropertyChanged(() => IsFavoriteVisible);
         }
 
         /// <summary>
-        /// Works by the object itself rather than by Id. The visibility flags are not raised here.
+        /// Works by the object itself rather than by Id.
         /// </summary>
         public void Remove(IFavoriteViewItem first)
         {
             MainItems.Remove(first);
             RecentItems.Remove(first);
             FavoriteItems.Remove(first);
+            RaisePropertyChanged(() => IsRecentVisible);
+            RaisePropertyChanged(() => IsFavoriteVisible);
         }
 
         public void Select(IFavoriteViewItem first)
