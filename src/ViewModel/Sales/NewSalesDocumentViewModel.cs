@@ -49,6 +49,10 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Sales
                 // so bindings to those are refreshed as well.
                 if (_store == value) return;
                 _store = value;
+                if (_documentViewModel != null && _documentViewModel.IsNew)
+                {
+                    _documentViewModel.Store = value;
+                }
                 RaisePropertyChanged(() => DocumentViewModel);
                 RaisePropertyChanged(() => HelpString);
                 RaisePropertyChanged(() => CanEdit);
@@ -105,7 +109,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Sales
             {
                 // Built lazily on first read, so the first access (often from HelpString or a
                 // binding) calls GenerateNewDocNum and takes whatever Store holds at that moment;
-                // setting Store afterwards does not copy it into the already created document.
+                // setting Store afterwards copies it into the already created new document.
                 return _documentViewModel ?? (_documentViewModel = new SalesDocumentDataModel()
                 {
                     IsNew = true, Item = new SaleDocument(), Store = Store, DocNumber  = _salesManager.GenerateNewDocNum().ToString() ?? "",
