@@ -363,10 +363,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Sales
                 {
                     var dbitem = _database.SaleReturnDocuments.FirstOrDefault(x => x.Id == item.Value);
                     if (dbitem == null) continue;
-                    // The rebuilt name uses the database Id rather than DocNumber, while other
-                    // code names return frames by DocNumber, so a restored frame's title can
-                    // differ from one opened from the registry.
-                    var obj = CreateNewReturnDocumentFrame("Вз_" + dbitem.Id + " - " +
+                    var obj = CreateNewReturnDocumentFrame("Вз_" + dbitem.DocNumber + " - " +
                                                          dbitem.CreateDateTime.ToShortDateString(), item.Value.ToString(),
                                                          new SalesReturnDocumentDataModel {Item = dbitem});
                     if (isFavorite)
@@ -378,7 +375,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Sales
 
                 var dbitem1 = _database.SaleDocuments.FirstOrDefault(x => x.Id == item.Value);
                 if (dbitem1 == null) continue;
-                var obj1 = CreateNewSaleDocumentFrame(dbitem1.Id + " - " + dbitem1.CreateDateTime.ToShortDateString(),
+                var obj1 = CreateNewSaleDocumentFrame(dbitem1.DocNumber + " - " + dbitem1.CreateDateTime.ToShortDateString(),
                     item.Value.ToString(), new SalesDocumentDataModel {Item = dbitem1});
                 if (isFavorite)
                     MenuFavoriteItem.FavoriteItems.Add(obj1);
