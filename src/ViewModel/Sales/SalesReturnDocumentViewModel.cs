@@ -458,17 +458,17 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Sales
             get { return _state; }
             set
             {
-                // Leaving Step2 stops marking and RFID before the switch. Entering Step2 starts
-                // marking after it, so at most one marking run is active.
+                // Leaving Step2 or Edit stops marking, and leaving Step1 or Step2 stops RFID, before
+                // the switch. Entering Step2 starts marking after it, so at most one marking run is active.
                 if (_state != value)
                 {
-                    if (_state == MasterState.Step2)
+                    if (_state == MasterState.Step2 || _state == MasterState.Edit)
                     {
                         PositionMaster.OnStopMarking();
                     }
 
 
-                    if (_state == MasterState.Step2)
+                    if (_state == MasterState.Step1 || _state == MasterState.Step2)
                     {
                         PositionMaster.IsRfidEnable = false;
                     }
@@ -541,8 +541,8 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Sales
             EditPosition = pData;
 
             // The backing field is set directly, so the State setter's stop and start logic is
-            // skipped. Marking is started by hand below. Leaving Edit later does not stop it,
-            // because the setter stops marking only when leaving Step2.
+            // skipped. Marking is started by hand below. Leaving Edit later stops it through the
+            // State setter.
             _state = MasterState.Edit;
             // PositionMaster is used here before the null-conditional call on the next line, so
             // that check gives no protection against null.
