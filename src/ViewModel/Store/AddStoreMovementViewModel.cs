@@ -421,6 +421,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Store
         private void Save()
         {
             Item.DistanceStore = _distenceStore;
+            var savedSourceStore = Item.SourceStore;
             Item.SourceStore = _sourceStore;
             Item.Date = Date;
 
@@ -430,9 +431,9 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Store
             foreach (var v in GetDeletedPositions())
             {
                 Item.MovementPositions.Remove(v);
-                // Undoing a stored position sends the item back to the current source store, which
-                // may differ from the source it left if the source was changed during editing.
-                _storeManager.MoveToStore(v.KIZEntity, _sourceStore);
+                // Undoing a stored position sends the item back to the source store it was saved
+                // with, even if the source was changed during editing.
+                _storeManager.MoveToStore(v.KIZEntity, savedSourceStore);
             }
 
             foreach (var v in GetAddedPositions())
