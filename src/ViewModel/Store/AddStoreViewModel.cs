@@ -94,6 +94,8 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Store
 			if (store == null)
 			{
 				_store = new Alnotor.RFID.KIZ.DB.Store();
+				Name = null;
+				Address = null;
 			}
 			else
 			{
