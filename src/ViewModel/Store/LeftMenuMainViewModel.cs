@@ -118,7 +118,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Store
         {
             if (obj == null) return;
             // The frame name is the document date and the frame Id is its database ID, the same
-            // pair that SaveSettings writes and CreateSubMenu reads back.
+            // pair that CreateSubMenu rebuilds from the ID that SaveSettings writes.
             var divisionItem = CreateNewDocumentFrame(obj?.Item.Date.ToShortDateString(), obj.Item.ID.ToString(), obj);
                 Select(divisionItem);
         }
@@ -145,21 +145,21 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.Store
 
             foreach (var favoriteItem in MenuFavoriteItem.FavoriteItems)
             {
-                // The key is the date text, so two documents from the same day keep only the first
-                // one met.
-                if (!ConfigBase<KIZSettings>.Instance.StoreMovementFavorite.ContainsKey(favoriteItem.Name))
+                // The key is the document Id, so each document is kept once even when several
+                // share a date.
+                if (!ConfigBase<KIZSettings>.Instance.StoreMovementFavorite.ContainsKey(favoriteItem.Id))
                 {
                     // int.Parse throws on an empty or non-numeric Id, so a frame for a new unsaved
                     // document must never end up in these lists.
-                    ConfigBase<KIZSettings>.Instance.StoreMovementFavorite.Add(favoriteItem.Name, int.Parse(favoriteItem.Id));
+                    ConfigBase<KIZSettings>.Instance.StoreMovementFavorite.Add(favoriteItem.Id, int.Parse(favoriteItem.Id));
                 }
             }
 
             foreach (var recentItem in MenuFavoriteItem.RecentItems)
             {
-                if (!ConfigBase<KIZSettings>.Instance.StoreMovementRecent.ContainsKey(recentItem.Name))
+                if (!ConfigBase<KIZSettings>.Instance.StoreMovementRecent.ContainsKey(recentItem.Id))
                 {
-                    ConfigBase<KIZSettings>.Instance.StoreMovementRecent.Add(recentItem.Name, int.Parse(recentItem.Id));
+                    ConfigBase<KIZSettings>.Instance.StoreMovementRecent.Add(recentItem.Id, int.Parse(recentItem.Id));
                 }
             }
             ConfigBase<KIZSettings>.Instance.Save();
