@@ -51,8 +51,8 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.TemplateSelectors
 					return UnsendedTemplate;
 				}
 
-				// Only the Unsended and Error states pick a template; any other state falls
-				// through to the base selector.
+				// The Unsended and Error states get their own templates; any other state
+				// uses the normal template.
 				if (exchangeDocument.State == MarkirovkaExchangeDocumentStates.Unsended)
 				{
 					return UnsendedTemplate;
@@ -62,6 +62,8 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.TemplateSelectors
 				{
 					return ErrorTemplate;
 				}
+
+				return NormalTemplate;
 			}
 
 			return base.SelectTemplate(item, container);
