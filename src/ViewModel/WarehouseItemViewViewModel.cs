@@ -92,7 +92,7 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
 		public void ShowDialog(object owner, WarehouseItemDataModel warehouseItem, Action okAction = null, Action cancelAction = null)
 		{
 			WarehouseItem = warehouseItem;
-			ShowAsDialogWindow(null, okAction, cancelAction);
+			ShowAsDialogWindow(owner, okAction, cancelAction);
 			// Raised after the dialog call returns, not before it opens.
 			RaisePropertyChanged(() => Visibility);
 		}
