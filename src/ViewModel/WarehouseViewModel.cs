@@ -1087,8 +1087,14 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
 
         private void RecoverItem(WarehouseItemDataModel item)
         {
-            _database.DatabaseManagerFactory.DressModelManager.RecoverDressModel(item.Model);
-            RaisePropertyChanged(() => WarehouseItems);
+            if (item != null)
+            {
+                foreach (var remain in item.Remains.ToArray())
+                {
+                    _database.DatabaseManagerFactory.DressModelManager.RecoverDressModel(remain.DressModel);
+                }
+                RaisePropertyChanged(() => WarehouseItems);
+            }
         }
 
 
@@ -1169,6 +1175,10 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
                     if (result == true)
                     {
                         _labelCount = requestQuantity.ResultRequest;
+                    }
+                    else
+                    {
+                        _labelCount = 0;
                     }
                 }
 
@@ -1385,10 +1395,9 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel
 
             public int GetHashCode(DressModel obj)
             {
-                // Hash uses only the model name, so models that Equals treats as one group always
-                // hash alike; the case-insensitive name compare in Equals can still split groups
-                // whose names differ only in case, since their hashes differ.
-                return obj.ModelName.GetHashCode();
+                // Hash uses only the model name, ignoring case, so models that Equals treats as
+                // one group always hash alike.
+                return StringComparer.OrdinalIgnoreCase.GetHashCode(obj.ModelName);
             }
         }
     }
