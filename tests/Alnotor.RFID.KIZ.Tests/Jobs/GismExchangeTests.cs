@@ -135,6 +135,14 @@ namespace Alnotor.RFID.KIZ.Tests.Jobs
                 Assert.Equal("RU-430301-XYZ0000001", position.Kiz.SignNum);
                 Assert.Equal(90000m, position.Price);
                 Assert.True(gism.Database.QueueDocItems.All(x => x.LocalProcessed));
+
+                // The same shipment delivered again is marked done and not taken twice.
+                gism.Post($"queue?gln={GismStand.Gln}&action_id=30", new XElement("item_body", new XElement("order_id", incoming.OrderId),
+                    new XElement("move_order", new XElement("sender_gln", GismStand.OtherGln))));
+                gism.Ui(() => gism.Exchange.GetIncomMessages(null));
+
+                Assert.Single(gism.Database.IncomingMoveDocuments);
+                Assert.Equal(3, gism.Database.QueueDocItems.Count(x => x.LocalProcessed));
             }
         }
 
