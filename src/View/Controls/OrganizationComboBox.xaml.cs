@@ -146,7 +146,7 @@ namespace Alnotor.RFID.KIZ.WPF.View.Controls
 
         public void GetHints(object o)
         {
-            CancellationToken token = o is CancellationToken ? (CancellationToken) o : CancellationToken.None;
+            var token = (CancellationToken) o;
             while (!Dispatcher.HasShutdownStarted)
             {
                 // The event is reset right after waking, so the next pass waits for a new
