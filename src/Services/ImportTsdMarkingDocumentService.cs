@@ -168,8 +168,9 @@ namespace Alnotor.RFID.KIZ.WPF.Services
             var importedDocuments = new DocumentCollection();
             if (documentCollection != null && _database != null)
             {
-                // Each document is all or nothing: the first failing item stops that document and
-                // nothing from it is added to the database.
+                // Each document is all or nothing: the first failing item stops that document, and
+                // the items it marked before are unmarked again; their stock movements stay in the
+                // history.
                 foreach (Document tsdDocument in documentCollection)
                 {
                     var notifyErrorHeader = tsdDocument.Name;
@@ -217,6 +218,8 @@ namespace Alnotor.RFID.KIZ.WPF.Services
 
                     if (notImportedDocument)
                     {
+                        foreach (var markingItem in markingSession.MarkingItems)
+                            _database.DatabaseManagerFactory.MarkingManager.UnMarkItem(markingItem.KIZEntity);
                         Notify(notifyErrorHeader, msgError, NotifyLevel.Error);
                     }
                     else if (SaveSession(notifyErrorHeader, markingSession))

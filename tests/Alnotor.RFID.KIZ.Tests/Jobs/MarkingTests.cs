@@ -263,18 +263,22 @@ namespace Alnotor.RFID.KIZ.Tests.Jobs
         [InlineData("RU-430301-AAA0000099", Gtin, Tid)]
         [InlineData(SignNum, "4600000000022", Tid)]
         [InlineData(SignNum, Gtin, "E200341201")]
-        public void Job56_ATerminalDocumentThatFailsACheckStaysOnTheTerminal(string signNum, string gtin, string tid)
+        [InlineData(SignNum, Gtin, Tid, "RU-430301-AAA0000099")]
+        public void Job56_ATerminalDocumentThatFailsACheckStaysOnTheTerminal(string signNum, string gtin, string tid, string nextSignNum = null)
         {
             var kernel = new TestKernel();
-            WarehouseStock.Stock(kernel, WarehouseStock.Template(kernel, "Шуба 56"), 0, 1, gtin: Gtin);
-            WarehouseStock.Kiz(kernel, SignNum, Tid.Substring(0, 8));
-            var document = Terminal(kernel, signNum, gtin, tid, "3034");
+            var remain = WarehouseStock.Stock(kernel, WarehouseStock.Template(kernel, "Шуба 56"), 0, 1, gtin: Gtin);
+            var kiz = WarehouseStock.Kiz(kernel, SignNum, Tid.Substring(0, 8));
+            var document = Terminal(kernel, signNum, gtin, tid, "3034", nextSignNum);
 
             kernel.Get<ImportTsdMarkingDocumentService>().Import();
 
             Assert.Empty(kernel.Database.MarkingSessions);
             Assert.True(File.Exists(document));
             Assert.Equal(NotifyLevel.Error, kernel.Get<INotificationService>().Notifies.OfType<Notify>().Single().Level);
+            // A KIZ marked before the failing item of its document is unmarked again.
+            Assert.Null(kiz.Owner);
+            Assert.Equal(1, remain.UnmarkedCount);
         }
 
         [Fact]
@@ -340,15 +344,16 @@ namespace Alnotor.RFID.KIZ.Tests.Jobs
         /// A terminal database, set in the profile's settings, with one marking document of one
         /// item; returns the document's file.
         /// </summary>
-        private static string Terminal(TestKernel kernel, string signNum, string barcode, string tid, string tagId)
+        private static string Terminal(TestKernel kernel, string signNum, string barcode, string tid, string tagId, string nextSignNum = null)
         {
             var folder = Path.Combine(AppsManager.BaseFolder, Guid.NewGuid().ToString("N"));
             var documents = Path.Combine(folder, "Documents", "Маркировка");
             Directory.CreateDirectory(documents);
             File.WriteAllText(Path.Combine(folder, "Products.json"), JsonConvert.SerializeObject(new[] { new { Id = "P1", Name = "Шуба" } }));
-            var fields = new Dictionary<string, string> { { "КИЗ", signNum }, { "ШК", barcode }, { "TID", tid }, { "TagId", tagId } };
+            var items = new[] { signNum, nextSignNum }.Where(x => x != null)
+                .Select(x => new { ProductId = "P1", Fields = new Dictionary<string, string> { { "КИЗ", x }, { "ШК", barcode }, { "TID", tid }, { "TagId", tagId } } });
             var file = Path.Combine(documents, "1.json");
-            File.WriteAllText(file, JsonConvert.SerializeObject(new { Name = "Маркировка 1", CurrentItems = new[] { new { ProductId = "P1", Fields = fields } } }));
+            File.WriteAllText(file, JsonConvert.SerializeObject(new { Name = "Маркировка 1", CurrentItems = items }));
             kernel.Settings.MobileSmartsConnectionString = folder;
             return file;
         }
