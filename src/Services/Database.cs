@@ -607,9 +607,9 @@ namespace Alnotor.RFID.KIZ.WPF.Services
 
         /// <summary>
         /// Merges every document kind that is exchanged with the state system into one list. It is
-        /// built once, from the wrappers that exist on the first call. Because MarkingSessions can
-        /// be a single cached instance, the source set depends on IsSingleInstanceCollection at
-        /// that moment.
+        /// built once per context, from the wrappers that exist on the first call. Because
+        /// MarkingSessions can be a single cached instance, the source set depends on
+        /// IsSingleInstanceCollection at that moment.
         /// </summary>
         public ISyncCollection<IDocument> DocWhichCanExchangeWithGism
         {
@@ -996,18 +996,19 @@ namespace Alnotor.RFID.KIZ.WPF.Services
         }
 
         /// <summary>
-        /// Backs up the current database first, so the restored file can still be undone. The
-        /// shared connection is closed while the file is replaced, then opened again. A new context
-        /// is built with the log handler of the old one detached. The data is then reloaded without
-        /// running the patches or raising Loaded. Any failure is only logged, which can leave the
-        /// connection closed.
+        /// Backs up the current database first, so the restored file can still be undone; if the
+        /// backup fails, nothing is restored. The shared connection is closed while the file is
+        /// replaced, then opened again. A new context is built with the log handler of the old one
+        /// detached, and the merged and limited lists are built anew over it. The data is then
+        /// reloaded without running the patches or raising Loaded. Any failure is only logged,
+        /// which can leave the connection closed.
         /// </summary>
         public void DoRestore(string filepath)
         {
             try
             {
                 string backupfile = System.IO.Path.Combine(SingletonBase<KIZApp>.Instance.BackupFolder, $"{DateTime.Now.ToString("yyyy_dd_M HH_mm_ss")}.sdf");
-                DoBackup(backupfile);
+                _context.DoBackup(backupfile);
 
                 //Close old connection
                 _connection.Close();
@@ -1017,6 +1018,9 @@ namespace Alnotor.RFID.KIZ.WPF.Services
                 _connection.Open();
 
                 _context = GetContext(needUnsubscribeFromFieldContext: true);
+                _docWhichCanExchangeWithGism = null;
+                _dressModels = null;
+                _dressModelTemplates = null;
 
                 IsLoaded = false;
                 ReloadAll();

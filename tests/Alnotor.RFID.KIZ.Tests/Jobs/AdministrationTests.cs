@@ -7,6 +7,7 @@ using System.Threading;
 using Alnotor.Core;
 using Alnotor.Core.Services;
 using Alnotor.RFID.KIZ.DB;
+using Alnotor.RFID.KIZ.DB.KIZ;
 using Alnotor.RFID.KIZ.DB.LogTracker;
 using Alnotor.RFID.KIZ.IO.Helpers;
 using Alnotor.RFID.KIZ.Tests.Harness;
@@ -179,7 +180,18 @@ namespace Alnotor.RFID.KIZ.Tests.Jobs
         public void BackupAndRestoreCopyTheDatabaseFile()
         {
             var kernel = new TestKernel();
+            var chosen = Path.Combine(TestApp.App.ProfileFolder, "chosen.sdf");
+            File.WriteAllText(chosen, "chosen");
+            // With no file to back up, nothing is restored.
+            kernel.Database.DoRestore(chosen);
+            Assert.False(File.Exists(TestApp.App.DatabaseFile));
+
             File.WriteAllText(TestApp.App.DatabaseFile, "current");
+            var document = new RejectKizDocument { DocNumber = "1" };
+            new MarkirovkaExchangeDocument(document, true);
+            kernel.Database.RejectKizDocuments.Add(document);
+            kernel.Database.SaveChanges();
+            Assert.NotEmpty(kernel.Database.DocWhichCanExchangeWithGism);
 
             kernel.Database.DoBackup();
 
@@ -187,14 +199,17 @@ namespace Alnotor.RFID.KIZ.Tests.Jobs
             Assert.Matches(@"^\d{4}_\d{2}_\d{1,2} \d{2}_\d{2}_\d{2}\.sdf$", Path.GetFileName(backup));
             Assert.Equal("current", File.ReadAllText(backup));
 
-            var chosen = Path.Combine(TestApp.App.ProfileFolder, "chosen.sdf");
-            File.WriteAllText(chosen, "chosen");
             Thread.Sleep(1000);
             kernel.Database.DoRestore(chosen);
 
             Assert.Equal("chosen", File.ReadAllText(TestApp.App.DatabaseFile));
             Assert.Equal(2, Directory.GetFiles(TestApp.App.BackupFolder).Length);
             Assert.NotEmpty(kernel.Database.Colors);
+            // The reloaded documents are the ones the exchange finds, with their exchange documents.
+            var restored = kernel.Database.RejectKizDocuments.Single();
+            Assert.NotSame(document, restored);
+            Assert.Same(restored, kernel.Database.DocWhichCanExchangeWithGism.Single());
+            Assert.Same(restored, restored.ExchangeDocuments.Single().Parent);
         }
 
         // Job 12: every save records the changed entities with their values before and after, and
