@@ -1,10 +1,10 @@
 /*
  * Keeps a UI-bound list of timed pop-up notices. The AddNotify overloads build a Notify with a
  * deadline and hand it to the dispatcher, so the collection only changes on the UI thread. A
- * thread-pool timer fires at once and then every ten seconds; it collects the notices whose
- * TimeLimit has passed and removes them, again through the dispatcher. Each added notice also gets
- * a close action that removes it from the same collection, so closing by hand and expiring both
- * end in Notifies.Remove.
+ * thread-pool timer fires at once and then every ten seconds; through the dispatcher it collects
+ * the notices whose TimeLimit has passed and removes them, without waiting for the UI thread.
+ * Each added notice also gets a close action that removes it from the same collection, so closing
+ * by hand and expiring both end in Notifies.Remove.
  */
 using System;
 using System.Collections.Generic;
@@ -47,14 +47,15 @@ namespace Alnotor.RFID.KIZ.WPF.Services
 
         private void Update(object state)
         {
-            // ToList takes a snapshot of the expired items, so the removal loop never enumerates
-            // the collection it changes. A notice added at time t with the default timeout is
-            // removed by the first sweep after t plus 30 seconds.
-            var forDelete = Notifies.Where(x => x.TimeLimit < DateTime.Now).ToList();
-            if (forDelete.Any())
-                _dispatcherService.InvokeSilent(
+            // The expired items are looked up on the UI thread, where the collection changes; the
+            // sweep is queued there, so the timer thread does not wait for it. ToList takes a
+            // snapshot of them, so the removal loop never enumerates the collection it changes. A
+            // notice added at time t with the default timeout is removed by the first sweep after t
+            // plus 30 seconds.
+            _dispatcherService.BeginInvoke(
                     () =>
                         {
+                            var forDelete = Notifies.Where(x => x.TimeLimit < DateTime.Now).ToList();
                             foreach (var item in forDelete)
                                 Notifies.Remove(item);
                         });
