@@ -141,6 +141,9 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.KIZ
 
         private void DeleteDocument(MarkingRejectDataModel obj)
         {
+            // As in SelectDocument, nothing selected deletes nothing.
+            if (obj == null)
+                return;
             // Documents that can no longer be edited, meaning those already sent to the marking
             // system, cannot be deleted. The user gets an error and nothing changes.
             if (

@@ -136,6 +136,9 @@ namespace Alnotor.RFID.KIZ.WPF.ViewModel.KIZ
 
         private void DeleteDocument(UnMarkingRejectDataModel obj)
         {
+            // As in SelectDocument, nothing selected deletes nothing.
+            if (obj == null)
+                return;
             // Documents already sent to the marking system cannot be edited and so cannot be
             // deleted. The user gets an error and nothing changes.
             if (
