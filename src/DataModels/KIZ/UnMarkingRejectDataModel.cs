@@ -237,7 +237,8 @@ namespace Alnotor.RFID.KIZ.WPF.DataModels.KIZ
         private void RefreshData()
         {
             // Wrappers are rebuilt rather than reset, so any position added but not saved is
-            // dropped.
+            // dropped. The document's order comes first, as the positions are checked against it.
+            EmitId = Item.EmitId;
             Positions.Clear();
             foreach (var position in _item.Positions)
                 Positions.Add(new UnMarkingRejectPositionDataModel(this) { Item = position });
@@ -245,7 +246,6 @@ namespace Alnotor.RFID.KIZ.WPF.DataModels.KIZ
             RejectComment = Item.RejectComment;
             DocNumber = Item.DocNumber;
             CreateDateTime = Item.CreateDateTime;
-            EmitId = Item.EmitId;
         }
 
         // Получаем удаленные в коллекции элементы
