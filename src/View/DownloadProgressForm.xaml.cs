@@ -54,7 +54,7 @@ namespace Alnotor.RFID.KIZ.WPF.View
             var destFile = Path.Combine(Path.GetTempPath(), "KIZ.Desktop.msi");
 
             if (String.IsNullOrEmpty(ServerPath))
-                ServerPath = "http://downloads.example/downloads/KIZ.Desktop.msi";
+                ServerPath = "https://downloads.example/downloads/KIZ.Desktop.msi";
 
             _downloadFile(ServerPath, destFile, DownloadFileType.MobileSmartsPlatform);
             
